@@ -1,0 +1,8 @@
+namespace UpgradeAccout
+{
+    public class LicenseInfo
+    {
+        public string CardNo { get; set; }
+        public string CDKey { get; set; }
+    }
+}
