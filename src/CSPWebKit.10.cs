@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using boc.csp.core;
 using UpgradeAccout.DTO;
-using boc.csp.http;
 
 namespace UpgradeAccout
 {
     public partial class CSPWebKit
     {
-        private static object _obj = new object();
         /// <summary>
         /// 跟进狗号查找cardno 
         /// </summary>

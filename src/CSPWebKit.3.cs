@@ -13,7 +13,7 @@ using System.Linq;
 
 namespace UpgradeAccout
 {
-    public class CSPWebKit
+    public partial class CSPWebKit
     {
         #region 用户注册
         /// <summary>

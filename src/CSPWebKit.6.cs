@@ -11,7 +11,7 @@ namespace UpgradeAccout
     /// object instead of throwing. Any exception, including a missing key in a reply, becomes
     /// IsSuccess false with ErrCode "5000" and the exception text in ErrDesc.
     /// </summary>
-    public class CSPWebKit
+    public partial class CSPWebKit
     {
         //保存账套余额和流水表
         public UploadResultDTO saveBalanceAndAcctgTrans(string taskId, string orgAccount, string bookid, string token)

@@ -6,7 +6,7 @@ using UpgradeAccout.DTO;
 
 namespace UpgradeAccout
 {
-    public class CSPWebKit
+    public partial class CSPWebKit
     {
         public UploadResultDTO getOrgBookID(string orgAccount, string token, string enterpriseId, string AccountName)
         {

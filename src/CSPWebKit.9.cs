@@ -10,7 +10,7 @@ namespace UpgradeAccout
     /// Client for the online accounting service's open-access endpoints, addressed through
     /// CSPConstant.HkjDomain.
     /// </summary>
-    public class CSPWebKit
+    public partial class CSPWebKit
     {
         /// <summary>
         /// Returns one line per book as "id,code,name,enabledTimes,disabled\n", or an empty string

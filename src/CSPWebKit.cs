@@ -14,8 +14,6 @@ namespace UpgradeAccout
     public partial class CSPWebKit
     {
 
-        private static List<Dictionary<string, string>> _apps;
-
         #region 标准API
         /// <summary>
         /// 通过登录信息获取CLOUD用户ID

@@ -1,7 +1,8 @@
 using System;
 using System.IO;
+using UpgradeAccout.Log;
 
-namespace UpgradeAccout.Log
+namespace UpgradeAccout
 {
     /// <summary>
     /// This is a static facade over a logger bound to the file UpgradeAccout.log. Each call first

@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace UpgradeAccout
 {
-    public class SubscribeAppConstant
+    public class CSPConstant
     {
         /// <summary>
         /// Key
@@ -42,7 +42,29 @@ namespace UpgradeAccout
         /// </summary>
         private static string _originCode = string.Empty;
 
-        static SubscribeAppConstant()
+        /// <summary>
+        /// 各服务地址与产品标识，取自config\CloudSubscribeConfig.xml
+        /// </summary>
+        private static string _appID = string.Empty;
+        private static string _productID = string.Empty;
+        private static string _zybProductID = string.Empty;
+        private static string _cSPDownLoadUrl = string.Empty;
+        private static string _pelvovoUrl = string.Empty;
+        private static string _hkjDomain = string.Empty;
+        private static string _hkjUrl = string.Empty;
+        private static string _partnerUrl = string.Empty;
+        private static string _getSvrUrl = string.Empty;
+        private static string _newHkjUril = string.Empty;
+        private static string _accountingUrl = string.Empty;
+        private static string _loginHkjUrl = string.Empty;
+        private static string _loginHjkCallBackUrl = string.Empty;
+
+        /// <summary>
+        /// 授权文件与购买验证码所用公钥的模（Base64），指数为AQAB
+        /// </summary>
+        public const string RSA_M = "6h8jEZ/KUlM4hdjXGZIpYJOXJGDgCEla7Vs5QjKnEgHPAU0KGPN5T1ZUTm/otfXk8BHArbdj8wDpUdqllVArrIyd7BM6ifLQ16OySHWHFLcjiooqsx0UV4sYapT3qH6Nq5dUWQLz1lf/WLdubT7yM6LY+pCjQgLV+9UhV0vN6hE=";
+
+        static CSPConstant()
         {
             _appKey = "YOUR_APP_KEY";//查找云平台的appID
             
@@ -61,7 +83,7 @@ namespace UpgradeAccout
             LoadConfig();
         }
 
-        private static string GetAssemblyPath()
+        internal static string GetAssemblyPath()
         {
             string location = Assembly.GetExecutingAssembly().Location;
             string[] path = location.Split('\\');
@@ -76,7 +98,7 @@ namespace UpgradeAccout
 
         }
 
-        private static void LoadConfig()
+        public static void LoadConfig()
         {
             try
             {
@@ -132,6 +154,71 @@ namespace UpgradeAccout
                     if (node.Name.Equals("RequestTimeOut", StringComparison.CurrentCultureIgnoreCase))
                     {
                         int.TryParse(node.InnerText.Trim(), out _csptimeOut);
+                    }
+
+                    if (node.Name.Equals("AppID", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _appID = node.InnerText.Trim();
+                    }
+
+                    if (node.Name.Equals("ProductID", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _productID = node.InnerText.Trim();
+                    }
+
+                    if (node.Name.Equals("ZybProductID", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _zybProductID = node.InnerText.Trim();
+                    }
+
+                    if (node.Name.Equals("CSPDownLoadUrl", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _cSPDownLoadUrl = node.InnerText.Trim();
+                    }
+
+                    if (node.Name.Equals("PelvovoUrl", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _pelvovoUrl = node.InnerText.Trim();
+                    }
+
+                    if (node.Name.Equals("HkjDomain", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _hkjDomain = node.InnerText.Trim();
+                    }
+
+                    if (node.Name.Equals("HkjUrl", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _hkjUrl = node.InnerText.Trim();
+                    }
+
+                    if (node.Name.Equals("PartnerUrl", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _partnerUrl = node.InnerText.Trim();
+                    }
+
+                    if (node.Name.Equals("GetSvrUrl", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _getSvrUrl = node.InnerText.Trim();
+                    }
+
+                    if (node.Name.Equals("NewHkjUril", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _newHkjUril = node.InnerText.Trim();
+                    }
+
+                    if (node.Name.Equals("AccountingUrl", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _accountingUrl = node.InnerText.Trim();
+                    }
+
+                    if (node.Name.Equals("LoginHkjUrl", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _loginHkjUrl = node.InnerText.Trim();
+                    }
+
+                    if (node.Name.Equals("LoginHjkCallBackUrl", StringComparison.CurrentCultureIgnoreCase))
+                    {
+                        _loginHjkCallBackUrl = node.InnerText.Trim();
                     }
 
                     if (node.Name.Equals("OriginCode", StringComparison.CurrentCultureIgnoreCase))
@@ -215,6 +302,10 @@ namespace UpgradeAccout
             {
                 return _csptimeOut;
             }
+            set
+            {
+                _csptimeOut = value;
+            }
         }
 
         public static string OriginCode
@@ -222,6 +313,111 @@ namespace UpgradeAccout
             get
             {
                 return _originCode;
+            }
+        }
+    
+
+        public static string AppID
+        {
+            get
+            {
+                return _appID;
+            }
+        }
+
+        public static string ProductID
+        {
+            get
+            {
+                return _productID;
+            }
+        }
+
+        public static string ZybProductID
+        {
+            get
+            {
+                return _zybProductID;
+            }
+        }
+
+        public static string CSPDownLoadUrl
+        {
+            get
+            {
+                return _cSPDownLoadUrl;
+            }
+        }
+
+        public static string PelvovoUrl
+        {
+            get
+            {
+                return _pelvovoUrl;
+            }
+        }
+
+        public static string HkjDomain
+        {
+            get
+            {
+                return _hkjDomain;
+            }
+        }
+
+        public static string HkjUrl
+        {
+            get
+            {
+                return _hkjUrl;
+            }
+        }
+
+        public static string PartnerUrl
+        {
+            get
+            {
+                return _partnerUrl;
+            }
+        }
+
+        public static string GetSvrUrl
+        {
+            get
+            {
+                return _getSvrUrl;
+            }
+        }
+
+        public static string NewHkjUril
+        {
+            get
+            {
+                return _newHkjUril;
+            }
+        }
+
+        public static string AccountingUrl
+        {
+            get
+            {
+                return _accountingUrl;
+            }
+        }
+
+        public static string LoginHkjUrl
+        {
+            get
+            {
+                return _loginHkjUrl;
+            }
+        }
+
+        public static string LoginHjkCallBackUrl
+        {
+            get
+            {
+                return _loginHjkCallBackUrl;
             }
         }
     }

@@ -1,0 +1,13 @@
+namespace UpgradeAccout.Base
+{
+    /// <summary>
+    /// 错误图标
+    /// </summary>
+    public enum ErrorIcon
+    {
+        Information,
+        Warning,
+        Error,
+        FatalError
+    }
+}
