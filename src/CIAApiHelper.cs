@@ -28,6 +28,8 @@ namespace UpgradeAccout
         static CIAApiHelper()
         {
             CSPConstant.LoadConfig();
+            ClientID = CSPConstant.ClientID;
+            ClientSecret = CSPConstant.ClientSecret;
         }
         /// <summary>
         /// CIA地址
@@ -168,8 +170,6 @@ namespace UpgradeAccout
             password = MD5.GetMD5_32(password);
             Dictionary<string, string> parms = new Dictionary<string, string>();
 
-            // Reads ClientID and ClientSecret from this class, not from CSPConstant. Nothing in
-            // this class assigns them, since their setters are private.
             parms.Add("client_id", CIAApiHelper.ClientID);
             parms.Add("client_secret", CIAApiHelper.ClientSecret);
             parms.Add("auth_code", authCode);
