@@ -496,7 +496,7 @@ namespace UpgradeAccout
             content.PostDataDic.Add("access_token", accessToken);
             // The product list is sent as a bracketed array literal; with a single id the value is
             // "[" + id + "]".
-            content.PostDataDic.Add("productIds", "[" + CSPConstant.ZybProductID + "]");
+            content.PostDataDic.Add("productIds", "[" + CSPConstant.ProductID + "]");
             content.PostDataDic.Add("orgId", orgId);
 
             CSPRequest request = new CSPRequest(CSPConstant.PelvovoUrl, content);
