@@ -577,7 +577,7 @@ app.MapPost("/datatransfer/uploadTenant", async (HttpContext c) =>
                 accounts.Add(new SourceAccount { Id = accounts.Count + 1, Code = line.Split('\t')[0], Name = line.Split('\t')[1] });
         }
     }
-    catch (InvalidDataException) { return HkjFail("upload.e1001", "上传的文件不是zip文件"); }
+    catch (Exception) { return HkjFail("upload.e1001", "上传的文件不是zip文件"); }
     lock (state)
     {
         var org = HkjOrg(c, out var fail);
