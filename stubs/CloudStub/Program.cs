@@ -18,7 +18,7 @@ string Setting(string name) => config.Element(name)?.Value.Trim() ?? "";
 var cloudUrl = new Uri(Setting("CloudUrl"));
 string appKey = Setting("AppKey"), appSecret = Setting("AppSecret");
 string clientId = Setting("ClientId"), clientSecret = Setting("ClientSecret");
-string appId = Setting("AppID");
+string appId = Setting("AppID"), originCode = Setting("OriginCode");
 var products = new HashSet<string> { Setting("ProductID"), Setting("ZybProductID") };
 
 var state = new State();
@@ -62,10 +62,12 @@ app.MapPost("/internal_api/client_authentication_with_userInfo", (HttpContext c)
     {
         var err = Client(Q(c, "client_id"), Q(c, "client_secret"));
         if (err != null) return Json(new { auth_result = false, errorCode = err });
+        if (Q(c, "auth_username").Length > 100) return Json(new { auth_result = false, errorCode = "10003" });
         var user = state.UserByIdentify(Q(c, "auth_username"));
         if (user == null) return Json(new { auth_result = false, errorCode = "20119" });
         if (!user.Activated) return Json(new { auth_result = false, errorCode = "20130" });
-        if (user.Password != Q(c, "password").ToLowerInvariant()) return Json(new { auth_result = false, errorCode = "20129" });
+        string wrong = state.CheckPassword(user, Q(c, "password").ToLowerInvariant());
+        if (wrong != null) return Json(new { auth_result = false, errorCode = wrong });
         return Json(new { auth_result = true, user_id = user.UserId, access_token = state.NewToken(user) });
     }
 });
@@ -104,6 +106,7 @@ async Task<IResult> Register(HttpContext c, string pre, string key, string usedC
     {
         var err = App(Q(c, "appKey")) ?? (c.Request.Query.ContainsKey("client_id") ? Client(Q(c, "client_id"), Q(c, "client_secret")) : null);
         if (err != null) return Fail(err);
+        if (S(info, "originCode") != originCode) return Fail("20001");
         string identify = S(info, key);
         var existing = state.UserByIdentify(identify);
         if (existing?.Activated == true) return Fail(usedCode);
@@ -237,6 +240,7 @@ app.MapPost("/special_api/v1/orgAddUser", async (HttpContext c) =>
     {
         var err = App(form.GetValueOrDefault("appKey"), form.GetValueOrDefault("appSecret"));
         if (err != null) return Fail(err);
+        if (form.GetValueOrDefault("originCode") != originCode) return Fail("20001");
         if (!state.Orgs.TryGetValue(form.GetValueOrDefault("orgId") ?? "", out var org)) return Fail("20204");
         var people = JsonNode.Parse(form.GetValueOrDefault("userInfoArrayList") ?? "[]").AsArray();
         if (people.Count > 50) return Fail("20024");
@@ -299,7 +303,8 @@ app.MapPost("/internal_api/authentication", async (HttpContext c) =>
         if (!state.AuthCodes.Remove(form.GetValueOrDefault("auth_code") ?? "")) return Json(new { errorCode = "25004" });
         var user = state.UserByIdentify(form.GetValueOrDefault("auth_username"));
         if (user == null) return Json(new { errorCode = "20119" });
-        if (user.Password != form.GetValueOrDefault("password")) return Json(new { errorCode = "20129" });
+        string wrong = state.CheckPassword(user, form.GetValueOrDefault("password"));
+        if (wrong != null) return Json(new { errorCode = wrong });
         return Json(new { access_token = state.NewToken(user), user_id = user.UserId });
     }
 });
@@ -798,7 +803,7 @@ app.MapDelete("/accounting/{org}/{book}/trans/accounting/accountBook", (HttpCont
 app.Run();
 
 // ================= state =================
-class User { public string UserId, Identify, Name, Password; public bool Activated; }
+class User { public string UserId, Identify, Name, Password; public bool Activated; public int Failures; }
 class Sub
 {
     public string appId { get; set; } public string appName { get; set; } public string status { get; set; }
@@ -851,6 +856,15 @@ class State
         foreach (var p in seed["partners"].AsArray()) Partners[p["code"].ToString()] = p["fullName"].ToString();
         foreach (var s in seed["serials"].AsArray())
             Serials[s["sn"].ToString()] = new Serial { Sn = s["sn"].ToString(), CardNo = s["cardNo"].ToString(), Customer = s["customer"].ToString() };
+    }
+
+    // five wrong passwords in a row lock the user out (20024)
+    public string CheckPassword(User user, string password)
+    {
+        if (user.Failures >= 5) return "20024";
+        if (user.Password == password) { user.Failures = 0; return null; }
+        user.Failures++;
+        return "20129";
     }
 
     public User UserByIdentify(string identify) => Users.Values.FirstOrDefault(u => u.Identify == identify);

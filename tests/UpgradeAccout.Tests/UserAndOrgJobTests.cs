@@ -191,6 +191,16 @@ namespace UpgradeAccout.Tests
             Assert.Equal("20129", Assert.Throws<BusinessException>(() => CIAApiHelper.GetToken(user.Identify, "wrong")).ErrorCode);
             Assert.Equal("20119", Assert.Throws<BusinessException>(() => CIAApiHelper.GetToken(Unique("x") + "@example.com", "x")).ErrorCode);
             Assert.Equal("25004", Assert.Throws<BusinessException>(() => CIAApiHelper.Authentication(user.Identify, "right-pass", "forged")).ErrorCode);
+
+            // two wrong passwords so far; the fifth locks the user out, even with the right one
+            for (int i = 0; i < 3; i++)
+            {
+                _kit.GetCloudUserInfoByPassword(user.Identify, "wrong", false);
+            }
+            CloudUserDTO locked = _kit.GetCloudUserInfoByPassword(user.Identify, "right-pass", false);
+            Assert.Equal("20024", locked.ErrCode);
+            Assert.Equal("输入密码错误次数太多，请稍后再试", locked.ErrDesc);
+            Assert.Equal("10003", _kit.GetCloudUserInfoByPassword(new string('a', 101), "x", false).ErrCode);
         }
 
         [Fact]
