@@ -8,27 +8,29 @@ namespace UpgradeAccout
     /// </summary>
     public class CSPConfig
     {
-        private static XmlElement LoadRoot()
+        /// <summary>
+        /// 配置中xpath所指节点的值，没有时为空串
+        /// </summary>
+        private static string Value(string xpath)
         {
             XmlDocument xmlDoc = new XmlDocument();
             xmlDoc.XmlResolver = null;
             xmlDoc.Load(Path.Combine(CSPConstant.GetAssemblyPath(), "config\\CloudSubscribeConfig.xml"));
-            return xmlDoc.DocumentElement;
+            XmlNode node = xmlDoc.DocumentElement.SelectSingleNode(xpath);
+            return node == null ? string.Empty : node.InnerText.Trim();
         }
 
         /// <summary>
-        /// 取产品类型typeID下名为key的值（AppId、ProductId、Url），没有时为空串
+        /// 取产品类型typeID下名为key的值（AppId、ProductId、Url）
         /// </summary>
         public static string GetConfigValue(int typeID, string key)
         {
-            XmlNode node = LoadRoot().SelectSingleNode("Product[@TypeID='" + typeID + "']/" + key);
-            return node == null ? string.Empty : node.InnerText.Trim();
+            return Value("Product[@TypeID='" + typeID + "']/" + key);
         }
 
         public static string CloudAPIUrl()
         {
-            XmlNode node = LoadRoot().SelectSingleNode("CloudAPIUrl");
-            return node == null ? string.Empty : node.InnerText.Trim();
+            return Value("CloudAPIUrl");
         }
     }
 }
