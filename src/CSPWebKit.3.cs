@@ -284,7 +284,7 @@ namespace UpgradeAccout
                 content.UrlDataDic.Add("appSecret", string.Empty);
                 content.UrlDataDic.Add("orgIds", orgId);
                 content.UrlDataDic.Add("appIds", appID);
-                ResultDTO result = new ResultDTO();
+                ResultDTO result = ret;
                 CSPRequest request = new CSPRequest(content);
                 CSPResponseContent responContent = request.ExecuteAndGetResponse();
                 result.IsSuccess = responContent.HbResult["result"].ToString().ToLower().Equals("true");

@@ -65,6 +65,7 @@ namespace UpgradeAccout.Tests
             _kit.SetOrgSubscribeT6(user.AccessToken, org.OrgId);
 
             SubAppDetailInfoDTO detail = _kit.GetOrgSubAppDetailInfo(user.AccessToken, org.OrgId);
+            Assert.True(detail.IsSuccess);
             Assert.Equal(CSPConstant.AppID, detail.AppId);
             Assert.Equal("1", detail.Status);
             Assert.Equal("1", detail.Version);
