@@ -322,21 +322,21 @@ namespace UpgradeAccout.Base
 
         public static string getAbsolutePath(string path)
         {
-            // Every call overwrites the shared baseFilePath with the assembly's folder plus "Log".
-            // For example, "D:\tool\bin\UpgradeAccout.dll" becomes "D:\tool\bin\Log". The
-            // replacement is case-sensitive, so the file name must match exactly.
-            baseFilePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            baseFilePath = baseFilePath.Replace("UpgradeAccout.dll", "Log");
+            // The log folder is the assembly's folder plus "Log"; the shared baseFilePath is left
+            // as it is. For example, "D:\tool\bin\UpgradeAccout.dll" becomes "D:\tool\bin\Log".
+            // The replacement is case-sensitive, so the file name must match exactly.
+            string logFilePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+            logFilePath = logFilePath.Replace("UpgradeAccout.dll", "Log");
             // Location is empty for an assembly loaded from bytes. In that case the given path is
             // returned unchanged.
-            if (baseFilePath == null || baseFilePath.Length < 1)
+            if (logFilePath == null || logFilePath.Length < 1)
             {
                 return path;
             }
 
             // If path is already rooted, Path.Combine returns it as is. With "x.log", the result
             // is "D:\tool\bin\Log\x.log".
-            string fullPath = System.IO.Path.Combine(baseFilePath, path);
+            string fullPath = System.IO.Path.Combine(logFilePath, path);
             return fullPath;
         }
 

@@ -398,21 +398,21 @@ namespace UpgradeAccout.Log
         }
 
         /// <summary>
-        /// Every call overwrites the shared baseFilePath with the folder "Log" next to the
-        /// assembly. This discards any value set through Configuate or BaseFilePath.
+        /// This combines path with the folder "Log" next to the assembly. The shared baseFilePath
+        /// set through Configuate or BaseFilePath is left as it is.
         /// </summary>
         public static string getAbsolutePath(string path)
         {
-            baseFilePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+            string logFilePath = System.Reflection.Assembly.GetExecutingAssembly().Location;
             // The replacement only works when the assembly file is named exactly
             // "UpgradeAccout.dll". Under any other name, Location is left unchanged, and the path
             // is combined under the dll path itself.
-            baseFilePath = baseFilePath.Replace("UpgradeAccout.dll", "Log");
-            if (baseFilePath == null || baseFilePath.Length < 1)
+            logFilePath = logFilePath.Replace("UpgradeAccout.dll", "Log");
+            if (logFilePath == null || logFilePath.Length < 1)
             {
                 return path;
             }
-            string rs = System.IO.Path.Combine(baseFilePath, path);
+            string rs = System.IO.Path.Combine(logFilePath, path);
             return rs;
         }
 

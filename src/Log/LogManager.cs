@@ -79,8 +79,8 @@ namespace UpgradeAccout.Log
         }
 
         /// <summary>
-        /// This loop never exits. Any exception that escapes it ends background writing for the
-        /// rest of the process.
+        /// This loop never exits. A registered file that throws, for example when its folder
+        /// cannot be created, is skipped for this cycle and the other files are still written.
         /// </summary>
         private void maintainWriteLog(object obj)
         {
@@ -99,7 +99,11 @@ namespace UpgradeAccout.Log
                             bool b = HashcodeQueueDic.TryGetValue(key, out logFile);
                             if (b)
                             {
-                                writeToFile(logFile);
+                                try
+                                {
+                                    writeToFile(logFile);
+                                }
+                                catch { }
                             }
 
                         }
@@ -151,12 +155,12 @@ namespace UpgradeAccout.Log
                                 int i;
                                 for (i = 0; i < n; i++)
                                 {
-                                    writeToFile(loggData.GetRange(i * flushNum, flushNum), fileName);
+                                    writeToFile(new ArrayList(loggData.GetRange(i * flushNum, flushNum)), fileName);
                                     Thread.Sleep(new TimeSpan(500 * TimeSpan.TicksPerMillisecond));
                                 }
                                 if (l > 0)
                                 {
-                                    writeToFile(loggData.GetRange((logCount - l), l), fileName);
+                                    writeToFile(new ArrayList(loggData.GetRange((logCount - l), l)), fileName);
                                 }
 
                             }
@@ -207,12 +211,12 @@ namespace UpgradeAccout.Log
                                 int i;
                                 for (i = 0; i < n; i++)
                                 {
-                                    writeToFile(statData.GetRange(i * flushNum, flushNum), fileName);
+                                    writeToFile(new ArrayList(statData.GetRange(i * flushNum, flushNum)), fileName);
                                     Thread.Sleep(new TimeSpan(500 * TimeSpan.TicksPerMillisecond));
                                 }
                                 if (l > 0)
                                 {
-                                    writeToFile(statData.GetRange((logCount - l), l), fileName);
+                                    writeToFile(new ArrayList(statData.GetRange((logCount - l), l)), fileName);
                                 }
                             }
                         }
@@ -247,8 +251,8 @@ namespace UpgradeAccout.Log
             bool flag = true;
             int hashcode = logFile.filename.GetHashCode();
 
-            // A failed write is retried every 200 ms with no limit, so one unwritable file stalls
-            // the whole writer loop.
+            // A failed write is given up for this cycle, so one unwritable file does not stall the
+            // writer loop; the lines left in the queue are tried again on the next cycle.
             while (flag)
             {
                 try
@@ -282,8 +286,7 @@ namespace UpgradeAccout.Log
                 }
                 catch (Exception)
                 {
-                    Thread.Sleep(new TimeSpan(200 * TimeSpan.TicksPerMillisecond));
-                    flag = true;
+                    flag = false;
 
                     logFile.CanWriteLog = false;
                 }
@@ -316,10 +319,9 @@ namespace UpgradeAccout.Log
                 }
                 catch (Exception)
                 {
-                    Thread.Sleep(new TimeSpan(200 * TimeSpan.TicksPerMillisecond));
-
-                    flag = true;
-                    CanWriteLog = false;
+                    // The batch is given up and the writer goes on; producers keep adding, and
+                    // their lines are tried again on the next cycle.
+                    flag = false;
                 }
             }
         }
@@ -349,10 +351,10 @@ namespace UpgradeAccout.Log
                         DateTime dt = oldFile.LastAccessTime;
                         DateTime dtnow = DateTime.Now;
                         string fileNewName = logFile + "." + dt.ToString(format);
-                        if (File.Exists(fileNewName))
+                        while (File.Exists(fileNewName))
                         {
-                            // Only a single "0" is appended. If that name also exists, MoveTo
-                            // throws, and the catch truncates the live file.
+                            // "0" is appended until the name is free, so a third rotation on the
+                            // same day does not make MoveTo throw.
                             fileNewName = fileNewName + "0";
                         }
                         oldFile.MoveTo(fileNewName);
@@ -554,7 +556,7 @@ namespace UpgradeAccout.Log
             {
                 if (!string.IsNullOrWhiteSpace(fileNewName) && File.Exists(fileNewName))
                 {
-                    File.Create(fileName);
+                    File.Create(fileName).Close();
                 }
             }
 
@@ -608,7 +610,11 @@ namespace UpgradeAccout.Log
                     }
                     else
                     {
-                        if (fileinfo.Extension != ".log" && fileinfo.Extension != ".zip")
+                        // A copy is named after its source plus a time stamp, for example
+                        // "UpgradeAccout.log.2024-01-05_09-30-15", so the source's extension is
+                        // checked and a fresh copy of a ".log" file is kept.
+                        string extension = Path.GetExtension(Path.GetFileNameWithoutExtension(tem));
+                        if (extension != ".log" && extension != ".zip")
                         {
                             try
                             {

@@ -54,10 +54,10 @@ namespace UpgradeAccout
                 dt = dt.AddMonths(-1);
                 string fileNameLait = dt.ToString("yyyyMMdd");
                 //查询是否存在备份文件
-                if (System.IO.File.Exists(Constants.BaseFilePath + "\\" + fileNameLait + "UpgradeAccout.log"))
+                if (System.IO.File.Exists(Constants.getAbsolutePath(fileNameLait + "UpgradeAccout.log")))
                 {
                     //删除前一个月的日志
-                    File.Delete(Constants.BaseFilePath + "\\" + fileNameLait + "UpgradeAccout.log");
+                    File.Delete(Constants.getAbsolutePath(fileNameLait + "UpgradeAccout.log"));
                 }
                 string filePath = Constants.getAbsolutePath("UpgradeAccout.log");
                 FileInfo fi = new FileInfo(filePath);

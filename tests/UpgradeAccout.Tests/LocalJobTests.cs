@@ -15,7 +15,7 @@ namespace UpgradeAccout.Tests
     /// </summary>
     public class LocalJobTests
     {
-        private static string NewFolder()
+        internal static string NewFolder()
         {
             string dir = Path.Combine(Path.GetTempPath(), "upgradeaccout-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -123,10 +123,9 @@ namespace UpgradeAccout.Tests
         public void J41_BasePathHelpers()
         {
             string beside = Path.GetDirectoryName(typeof(CSPWebKit).Assembly.Location);
-            Assert.Equal(Path.Combine(beside, "Log", "x.log"), Constants.getAbsolutePath("x.log"));
-
             string dir = NewFolder();
             Constants.Configuate(dir);
+            Assert.Equal(Path.Combine(beside, "Log", "x.log"), Constants.getAbsolutePath("x.log"));
             Assert.Equal(dir, Constants.BaseFilePath);
             Constants.Configuate(Path.Combine(dir, "missing"));
             Assert.Equal(dir, Constants.BaseFilePath);
