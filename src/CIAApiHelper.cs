@@ -133,11 +133,12 @@ namespace UpgradeAccout
             {
                 dynamic authCodeResult = GetAuthCode();
 
-                // A null result is only logged here, so the next line still dereferences it and
-                // fails at run time.
+                // A null result is logged and reported as a business error, before the next line
+                // would dereference it.
                 if (authCodeResult == null)
                 {
                     LoggerAdapter.Error("身份验证码无效");
+                    throw new BusinessException("90000", "身份验证码无效", "", "");
                 }
 
                 // IsLogined selects which anonymous shape GetAuthCode returned: Code exists only

@@ -153,7 +153,12 @@ namespace UpgradeAccout
 
                     if (node.Name.Equals("RequestTimeOut", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        int.TryParse(node.InnerText.Trim(), out _csptimeOut);
+                        // A value that is not a whole number leaves the timeout as it was.
+                        int timeOut;
+                        if (int.TryParse(node.InnerText.Trim(), out timeOut))
+                        {
+                            _csptimeOut = timeOut;
+                        }
                     }
 
                     if (node.Name.Equals("AppID", StringComparison.CurrentCultureIgnoreCase))

@@ -153,8 +153,12 @@ namespace UpgradeAccout
             {
                 is_err = true;
                 LoggerAdapter.Error(ex.Message, ex);
-                // ex.Response is null when no reply arrived (DNS failure, timeout), which throws
-                // here; non-WebException errors are not caught at all.
+                // ex.Response is null when no reply arrived (DNS failure, timeout); that is
+                // reported as the other overloads do. Non-WebException errors are not caught at all.
+                if (ex.Response == null)
+                {
+                    throw new Exception("请求服务器出错", ex);
+                }
                 using (Stream respStream = ex.Response.GetResponseStream())
                 {
                     using (StreamReader resultsr = new StreamReader(respStream, Encoding.UTF8))
@@ -251,8 +255,8 @@ namespace UpgradeAccout
 
             _request.Method = "GET";
 
-            // HKJCXB sets headers before the body; the other branch writes the body first, so any
-            // header added after GetRequestStream there would throw once the stream is open.
+            // Both branches set the headers before the body, because a header added after
+            // GetRequestStream would throw once the stream is open.
             if (this.ApiType == ApiType.HKJCXB)
             {
                 // Content-Type is forced to JSON here only for HKJCXB, and only when there are
@@ -272,13 +276,13 @@ namespace UpgradeAccout
             }
             else
             {
+                SetHeadData(); //请求头
                 if (_requestContent.RequestType == HttpRequestTypeEnum.POST)
                 {
                     _request.Method = "POST";
                     SetPostData(); // post数据
                 }
 
-                SetHeadData(); //请求头
                 // _timeOut is in milliseconds, as HttpWebRequest.Timeout expects.
                 _request.Timeout = _timeOut;
                 _request.KeepAlive = false;
@@ -288,11 +292,11 @@ namespace UpgradeAccout
             //UploadFile为PUT
             if (_requestContent.RequestType == HttpRequestTypeEnum.PUT)
             {
-                // A PUT writes the body while Method is still GET or POST; the method change to
-                // PUT comes after the stream is already open.
+                // The method is set to PUT before the body is written, since a GET request has no
+                // request stream.
+                _request.Method = "PUT";
                 SetPostData(); // post数据
 
-                _request.Method = "PUT";
 
                 _request.Timeout = _timeOut;
                 _request.KeepAlive = false;
@@ -515,9 +519,8 @@ namespace UpgradeAccout
                 {
                     foreach (KeyValuePair<string, string> kv in _requestContent.PostDataDic)
                     {
-                        // HKJ values go in raw with no encoding, so a value holding & or = breaks
-                        // the form fields.
-                        sbPostData.Append(string.Format("{0}={1}&", kv.Key, kv.Value));
+                        // HKJ values are URL-encoded, so a value holding & or = stays one form field.
+                        sbPostData.Append(string.Format("{0}={1}&", kv.Key, HttpUtility.UrlEncode(kv.Value)));
                     }
                     // 删除尾部的&
                     sbPostData.Remove(sbPostData.Length - 1, 1);
@@ -537,10 +540,10 @@ namespace UpgradeAccout
 
                     foreach (KeyValuePair<string, string> kv in _requestContent.PostDataDic)
                     {
-                        // Values are not JSON-escaped; a quote inside a value breaks the object.
+                        // Values are JSON-escaped, so a quote inside a value stays in the string.
                         // The result is then URL-encoded as one form value, e.g. PostDataPre
                         // "data" gives data=%7b%22a%22%3a%221%22%7d.
-                        sbPostData.Append(string.Format("\"{0}\":\"{1}\",", kv.Key, kv.Value));
+                        sbPostData.Append(string.Format("\"{0}\":\"{1}\",", kv.Key, HttpUtility.JavaScriptStringEncode(kv.Value)));
                     }
 
                     // 删除尾部的,以便最后加上}
@@ -611,7 +614,7 @@ namespace UpgradeAccout
                             // gives a body with an opening brace or a leftover & in the wrong
                             // place.
                             hasUK = false;
-                            sbPostData.Append(string.Format("\"{0}\":\"{1}\",", kv.Key, kv.Value));
+                            sbPostData.Append(string.Format("\"{0}\":\"{1}\",", kv.Key, HttpUtility.JavaScriptStringEncode(kv.Value)));
                         }
                     }
 

@@ -60,7 +60,7 @@ namespace UpgradeAccout
                     Dictionary<string, object> external = orgExternalList[0] as Dictionary<string, object>;
                     // The unique code sits one level deeper, under the "external" object of the
                     // first entry.
-                    external = external["external"] as Dictionary<string, object>;
+                    external = external.ContainsKey("external") ? external["external"] as Dictionary<string, object> : null;
                     // A missing "external" object or a missing unique-code key is also treated as
                     // success with an empty RetResult.
                     if (external == null || !external.ContainsKey("tplusEnterpriseUniqueCode"))
@@ -662,15 +662,14 @@ namespace UpgradeAccout
                         LoggerAdapter.Error("organizationUser1:20216:组织没有指定身份");
                     }
                 }
-                // Returns the raw JSON on success, an empty string on any reported failure, and
-                // the exception message when an exception is thrown, so callers cannot tell a
-                // failure message from data by type alone.
+                // Returns the raw JSON on success, and an empty string on any reported failure or
+                // when an exception is thrown.
                 return returnvalid;
             }
             catch (Exception ex)
             {
                 LoggerAdapter.Error(ex.Message, ex);
-                return ex.Message;
+                return "";
             }
         }
 

@@ -18,9 +18,7 @@ namespace UpgradeAccout
         #region 用户注册
         /// <summary>
         /// Registers the given people and adds them to orgId in one form POST. Returns the raw
-        /// response body on success, "" on an empty reply or a false result, and the exception text
-        /// if anything throws. Callers therefore cannot tell an error message from a success body
-        /// by type alone.
+        /// response body on success, and "" on an empty reply, a false result or an exception.
         /// </summary>
         private string RegCloudUserAndJoinOrg(string appKey, string appSecret, string inviteUserName, List<Tuple<string, bool, string>> identify_isMobile_UserNameList, string orgId, string url)
         {
@@ -65,7 +63,7 @@ namespace UpgradeAccout
                 }
                 // Each entry ends with "},", so this drops the trailing comma before the list is
                 // wrapped in "[...]". With an empty list there is nothing to drop and Length - 1
-                // is -1, so Remove throws; the catch then returns the exception message, not "".
+                // is -1, so Remove throws; the catch then returns "".
                 builder.Remove(builder.ToString().Length - 1, 1);
                 #endregion
 
@@ -142,7 +140,7 @@ namespace UpgradeAccout
             catch (Exception ex)
             {
                 LoggerAdapter.Error("RegCloudUserAndJoinOrg:" + ex.Message, ex);
-                return ex.Message;
+                return "";
             }
         }
 
@@ -422,14 +420,17 @@ namespace UpgradeAccout
                     {
                         if (_apps == null)
                         {
-                            _apps = new List<Dictionary<string, string>>();
+                            // The list is filled before it is published, so a thread that sees it
+                            // outside the lock never finds it empty.
+                            List<Dictionary<string, string>> apps = new List<Dictionary<string, string>>();
                             // This first dictionary is discarded straight away by the next line.
                             Dictionary<string, string> item = new Dictionary<string, string>();
                             item = new Dictionary<string, string>();
                             item.Add("AppId", CSPConfig.GetConfigValue(4, "AppId"));
                             item.Add("ProductId", CSPConfig.GetConfigValue(4, "ProductId"));
                             item.Add("AppType", "1");
-                            _apps.Add(item);
+                            apps.Add(item);
+                            _apps = apps;
                         }
                     }
                 }

@@ -74,12 +74,14 @@ namespace UpgradeAccout
 				RelativeUrl = "/datatransfer/uploadTenant"
 			};
 			byte[] array = new byte[1024];
-			FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read);
 			// The whole file is read into memory; the Int32 conversion throws for files of 2 GB or
-			// more, before the try block, so that exception reaches the caller.
-			array = new byte[fileStream.Length];
-			fileStream.Read(array, 0, Convert.ToInt32(fileStream.Length));
-			fileStream.Close();
+			// more, before the try block, so that exception reaches the caller, and the file is
+			// closed either way.
+			using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read))
+			{
+				array = new byte[fileStream.Length];
+				fileStream.Read(array, 0, Convert.ToInt32(fileStream.Length));
+			}
 			string str = "----WebKitFormBoundaryx6JVWzdLb3oquom0";
 			string str2 = "\r\n";
 			string value = "multipart/form-data; boundary=" + str + str2;

@@ -76,16 +76,19 @@ namespace UpgradeAccout
                             strData = reader.ReadToEnd();
                         }
                         // The error body is parsed as JSON; if it is not JSON or lacks msg, the
-                        // resulting exception escapes this catch block instead of being turned
-                        // into a returned failure.
-                        dynamic dyJson = JSONParser.Dynamic(strData);
-                        // The server's msg replaces the transport message only when it is
-                        // non-empty; an empty msg leaves the WebException text in place, and the
-                        // empty msg is still appended after it.
-                        if (dyJson.msg.ToString().Length > 0)
-                            strBuilder.Clear();
+                        // WebException text is kept and the failure is still returned.
+                        try
+                        {
+                            dynamic dyJson = JSONParser.Dynamic(strData);
+                            // The server's msg replaces the transport message only when it is
+                            // non-empty; an empty msg leaves the WebException text in place, and
+                            // the empty msg is still appended after it.
+                            if (dyJson.msg.ToString().Length > 0)
+                                strBuilder.Clear();
 
-                        strBuilder.Append(dyJson.msg);
+                            strBuilder.Append(dyJson.msg);
+                        }
+                        catch (Exception) { }
                     }
                 }
                 #endregion
@@ -284,11 +287,15 @@ namespace UpgradeAccout
                         {
                             strData = reader.ReadToEnd();
                         }
-                        dynamic dyJson = JSONParser.Dynamic(strData);
-                        if (dyJson.msg.ToString().Length > 0)
-                            strBuilder.Clear();
+                        try
+                        {
+                            dynamic dyJson = JSONParser.Dynamic(strData);
+                            if (dyJson.msg.ToString().Length > 0)
+                                strBuilder.Clear();
 
-                        strBuilder.Append(dyJson.msg);
+                            strBuilder.Append(dyJson.msg);
+                        }
+                        catch (Exception) { }
                     }
                 }
                 #endregion
@@ -341,11 +348,15 @@ namespace UpgradeAccout
                         {
                             strData = reader.ReadToEnd();
                         }
-                        dynamic dyJson = JSONParser.Dynamic(strData);
-                        if (dyJson.msg.ToString().Length > 0)
-                            strBuilder.Clear();
+                        try
+                        {
+                            dynamic dyJson = JSONParser.Dynamic(strData);
+                            if (dyJson.msg.ToString().Length > 0)
+                                strBuilder.Clear();
 
-                        strBuilder.Append(dyJson.msg);
+                            strBuilder.Append(dyJson.msg);
+                        }
+                        catch (Exception) { }
                     }
                 }
                 #endregion

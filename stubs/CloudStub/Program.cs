@@ -33,11 +33,11 @@ var app = builder.Build();
 string Q(HttpContext c, string k) => c.Request.Query[k].ToString();
 string H(HttpContext c, string k) => WebUtility.UrlDecode(c.Request.Headers[k].ToString());
 async Task<string> Body(HttpContext c) { using var r = new StreamReader(c.Request.Body, Encoding.UTF8); return await r.ReadToEndAsync(); }
-// k=v&k=v; decode=false for the HKJ bodies, whose values are sent raw
-Dictionary<string, string> Pairs(string body, bool decode) => body.Split('&', StringSplitOptions.RemoveEmptyEntries)
-    .Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length < 2 ? "" : decode ? WebUtility.UrlDecode(p[1]) : p[1]);
+// k=v&k=v, values URL-encoded
+Dictionary<string, string> Pairs(string body) => body.Split('&', StringSplitOptions.RemoveEmptyEntries)
+    .Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length < 2 ? "" : WebUtility.UrlDecode(p[1]));
 async Task<JsonObject> PreJson(HttpContext c, string pre) =>
-    JsonNode.Parse(Pairs(await Body(c), true).GetValueOrDefault(pre) ?? "{}")?.AsObject() ?? new JsonObject();
+    JsonNode.Parse(Pairs(await Body(c)).GetValueOrDefault(pre) ?? "{}")?.AsObject() ?? new JsonObject();
 string S(JsonNode n, string k) => n?[k]?.ToString() ?? "";
 
 // ---------- answers ----------
@@ -235,7 +235,7 @@ app.MapGet("/special_api/v1/organization/organizationUser", (HttpContext c) =>
 
 app.MapPost("/special_api/v1/orgAddUser", async (HttpContext c) =>
 {
-    var form = Pairs(await Body(c), true);
+    var form = Pairs(await Body(c));
     lock (state)
     {
         var err = App(form.GetValueOrDefault("appKey"), form.GetValueOrDefault("appSecret"));
@@ -283,7 +283,7 @@ app.MapGet("/api/v1/authentication_code", (HttpContext c) =>
 // CIA sign-in, reached through HttpApiCaller (form POST)
 app.MapPost("/internal_api/authorizeByJsonp", async (HttpContext c) =>
 {
-    var form = Pairs(await Body(c), true);
+    var form = Pairs(await Body(c));
     string callback = form.GetValueOrDefault("callback") ?? "callback";
     lock (state)
     {
@@ -295,7 +295,7 @@ app.MapPost("/internal_api/authorizeByJsonp", async (HttpContext c) =>
 
 app.MapPost("/internal_api/authentication", async (HttpContext c) =>
 {
-    var form = Pairs(await Body(c), true);
+    var form = Pairs(await Body(c));
     lock (state)
     {
         var err = Client(form.GetValueOrDefault("client_id"), form.GetValueOrDefault("client_secret") ?? "");
@@ -311,7 +311,7 @@ app.MapPost("/internal_api/authentication", async (HttpContext c) =>
 
 app.MapPost("/oauth/token", async (HttpContext c) =>
 {
-    var form = Pairs(await Body(c), true);
+    var form = Pairs(await Body(c));
     lock (state)
     {
         var err = Client(form.GetValueOrDefault("client_id"), form.GetValueOrDefault("client_secret") ?? "");
@@ -436,7 +436,7 @@ app.MapPost("/api/v1/appstore/queryOrgProductInfo", async (HttpContext c) =>
 
 app.MapPost("/api/v1/bss/searchOrders", async (HttpContext c) =>
 {
-    var form = Pairs(await Body(c), false);
+    var form = Pairs(await Body(c));
     lock (state)
     {
         if (App(form.GetValueOrDefault("appKey"), form.GetValueOrDefault("appSecret")) != null) return StoreFail("value", "1002", "无效的appKey");
@@ -461,7 +461,7 @@ app.MapGet("/api/v1/product/getPartnerBySn", PartnerOfSerial);
 
 app.MapPost("/api/v1/partner/addBusiness", async (HttpContext c) =>
 {
-    var form = Pairs(await Body(c), false);
+    var form = Pairs(await Body(c));
     lock (state)
     {
         if (form.GetValueOrDefault("appKey") != appKey) return StoreFail("error", "1002", "无效的appKey");
@@ -540,8 +540,8 @@ IResult NewHkj(Dictionary<string, string> form, bool bind)
         return Json(new { result = true, addNewHkj = org.Upgraded ? "true" : "false" });
     }
 }
-app.MapPost("/hkjApp/upgradeNewHkj", async (HttpContext c) => { return NewHkj(Pairs(await Body(c), false), false); });
-app.MapPost("/hkjApp/changeTokenOrg", async (HttpContext c) => { return NewHkj(Pairs(await Body(c), false), true); });
+app.MapPost("/hkjApp/upgradeNewHkj", async (HttpContext c) => { return NewHkj(Pairs(await Body(c)), false); });
+app.MapPost("/hkjApp/changeTokenOrg", async (HttpContext c) => { return NewHkj(Pairs(await Body(c)), true); });
 
 app.MapGet("/datatransfer/hkjApp/checkUpgrade", (HttpContext c) =>
 {

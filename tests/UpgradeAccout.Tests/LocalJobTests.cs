@@ -11,7 +11,7 @@ using Xunit;
 namespace UpgradeAccout.Tests
 {
     /// <summary>
-    /// Jobs that need no cloud: J25, J36, J37, J38, J40, J41.
+    /// Jobs that need no cloud: J25, J36, J37, J38, J39, J40, J41.
     /// </summary>
     public class LocalJobTests
     {
@@ -100,6 +100,30 @@ namespace UpgradeAccout.Tests
             }
             Assert.Contains("`[警告]`[UpgradeAccout]`", content.Split('\n').First(l => l.EndsWith(marker) || l.EndsWith(marker + "\r")));
             Assert.Contains("`[错误]`[UpgradeAccout]`", content.Split('\n').First(l => l.Contains(marker + "-error")));
+        }
+
+        [Fact]
+        public void J39_SettingsFromTheConfig()
+        {
+            string shipped = Path.Combine(Environment.CurrentDirectory, "config", "CloudSubscribeConfig.xml");
+            string dir = NewFolder();
+            Directory.CreateDirectory(Path.Combine(dir, "config"));
+            File.WriteAllText(Path.Combine(dir, "config", "CloudSubscribeConfig.xml"),
+                File.ReadAllText(shipped).Replace("<RequestTimeOut>10000<", "<RequestTimeOut>ten seconds<"));
+            string before = Environment.CurrentDirectory;
+            try
+            {
+                Environment.CurrentDirectory = dir;
+                CSPConstant.LoadConfig();
+                Assert.Equal(10000, CSPConstant.CSPTimeOut);
+                Assert.Equal("http://127.0.0.1:18711", CSPConstant.CSPUrl);
+                Assert.Equal("3001", CSPConfig.GetConfigValue(4, "ProductId"));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = before;
+                CSPConstant.LoadConfig();
+            }
         }
 
         [Fact]

@@ -129,6 +129,8 @@ namespace UpgradeAccout.Tests
             Assert.Equal("3\t140301 原材料-钢材\n", _contrast.getUnDtGlAccountMap(u.Account, bookId, token, taskId));
             Assert.Equal("科目不存在", _contrast.removeAccount(u.Account, bookId, token, added["id"].ToString()));
             Assert.Equal("科目编码为空或已存在", _contrast.glaccount(u.Account, bookId, token, "{\"no\":\"1001\",\"text\":\"现金\"}"));
+            // an error reply with no JSON body gives the transport message
+            Assert.Equal("请求服务器出错", _contrast.glaccount(u.Account, bookId, token, "1403 原材料"));
 
             UploadResultDTO progress = _kit.acctgTransProgress(taskId, u.Account, bookId, token);
             Assert.Equal("3", progress.RetResult);
@@ -191,6 +193,30 @@ namespace UpgradeAccout.Tests
             Assert.Equal("5000", _kit.getOrgBookList(u.Account, "no-such-token", u.Org.OrgId).ErrCode);
             Assert.Equal("", _kit.getOrgBookListInfo(u.Account, "no-such-token", u.Org.OrgId));
             Assert.Equal("请求服务器出错", _kit.DisablePreAccount(u.Account, "001", "", u.Org.OrgId, "no-such-token", "x"));
+        }
+
+        [Fact]
+        public void RequestsWithABodyAndHeadersOrWithNoReply()
+        {
+            var put = new CSPRequestContent("a PUT with a body");
+            put.RequestType = HttpRequestTypeEnum.PUT;
+            put.RelativeUrl = "/accounting/none/none/custom/accountBook/disabledStatus";
+            put.PostDataDic.Add("disabled", "true");
+            Assert.Equal("未授权", new CSPRequest(CSPConstant.AccountingUrl, put).ExecuteAndGetResponse("WebErr").HbResult["message"]);
+
+            var post = new CSPRequestContent("a POST with headers and a body");
+            post.RequestType = HttpRequestTypeEnum.POST;
+            post.RelativeUrl = "/internal/v1/cencProductActive/findCardNoBySn";
+            post.HeadDataDic.Add("appKey", string.Empty);
+            post.HeadDataDic.Add("appSecret", string.Empty);
+            post.UrlDataDic.Add("productSn", "87650001");
+            post.PostDataDic.Add("note", "x");
+            Assert.True((bool)new CSPRequest(CSPConstant.GetSvrUrl, post).ExecuteAndGetResponse().HbResult["result"]);
+
+            var build = new CSPRequestContent("no server listens");
+            build.RelativeUrl = "/datatransfer/buildTenant/build";
+            string closed = new System.UriBuilder(CSPConstant.HkjDomain) { Port = 1 }.Uri.ToString().TrimEnd('/');
+            Assert.Equal("请求服务器出错", Assert.Throws<System.Exception>(() => new CSPRequest(closed, build).ExecuteAndGetResponse("WebErr")).Message);
         }
 
         [Fact]

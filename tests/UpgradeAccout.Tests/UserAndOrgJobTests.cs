@@ -125,6 +125,7 @@ namespace UpgradeAccout.Tests
             string ids = _kit.organizationUser1("1", org.OrgId, "identify");
             Assert.Equal(owner.Identify + " " + one + " " + two + " " + three, ids);
             Assert.Equal("", _kit.RegCloudUserAndJoinOrg("老板", false, one, "张三", "999"));
+            Assert.Equal("", _kit.RegCloudUsersAndJoinOrg("老板", false, two + "," + three, "李四", org.OrgId));
         }
 
         [Fact]
