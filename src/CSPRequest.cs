@@ -297,7 +297,6 @@ namespace UpgradeAccout
                 _request.Method = "PUT";
                 SetPostData(); // post数据
 
-
                 _request.Timeout = _timeOut;
                 _request.KeepAlive = false;
             }
