@@ -248,48 +248,41 @@ namespace UpgradeAccout.Log
                 return;
             }
             checkFile(logFile.filename);
-            bool flag = true;
             int hashcode = logFile.filename.GetHashCode();
 
             // A failed write is given up for this cycle, so one unwritable file does not stall the
             // writer loop; the lines left in the queue are tried again on the next cycle.
-            while (flag)
+            try
             {
-                try
+                int n = count / flushNum;
+                int l = count % flushNum;
+                int numCount = 0;
+                while (n >= 0)
                 {
-                    int n = count / flushNum;
-                    int l = count % flushNum;
-                    int numCount = 0;
-                    while (n >= 0)
+                    using (StreamWriter writer = new StreamWriter(logFile.filename, true, Encoding.Default))
                     {
-                        using (StreamWriter writer = new StreamWriter(logFile.filename, true, Encoding.Default))
+                        while (!logFile.safeQueue.IsEmpty &&
+                            !(numCount > flushNum))
                         {
-                            while (!logFile.safeQueue.IsEmpty &&
-                                !(numCount > flushNum))
+                            string log = null;
+                            bool b = logFile.safeQueue.TryDequeue(out log);
+                            if (b)
                             {
-                                string log = null;
-                                bool b = logFile.safeQueue.TryDequeue(out log);
-                                if (b)
-                                {
-                                    writer.WriteLine(log);
-                                }
-                                numCount++;
+                                writer.WriteLine(log);
                             }
-
-                            numCount = 0;
+                            numCount++;
                         }
-                        n--;
-                        Thread.Sleep(new TimeSpan(500 * TimeSpan.TicksPerMillisecond));
-                    }
-                    flag = false;
-                    logFile.CanWriteLog = true;
-                }
-                catch (Exception)
-                {
-                    flag = false;
 
-                    logFile.CanWriteLog = false;
+                        numCount = 0;
+                    }
+                    n--;
+                    Thread.Sleep(new TimeSpan(500 * TimeSpan.TicksPerMillisecond));
                 }
+                logFile.CanWriteLog = true;
+            }
+            catch (Exception)
+            {
+                logFile.CanWriteLog = false;
             }
         }
 
@@ -300,29 +293,23 @@ namespace UpgradeAccout.Log
         private void writeToFile(IList logs, string fileName)
         {
             checkFile(fileName);
-            bool flag = true;
-            while (flag)
+            try
             {
-                try
+                using (StreamWriter writer = new StreamWriter(fileName, true,
+                    Encoding.Default))
                 {
-                    using (StreamWriter writer = new StreamWriter(fileName, true,
-                        Encoding.Default))
+                    foreach (string log in logs)
                     {
-                        foreach (string log in logs)
-                        {
-                            writer.WriteLine(log);
-                        }
+                        writer.WriteLine(log);
                     }
-                    flag = false;
-                    CanWriteLog = true;
-                    logs.Clear();
                 }
-                catch (Exception)
-                {
-                    // The batch is given up and the writer goes on; producers keep adding, and
-                    // their lines are tried again on the next cycle.
-                    flag = false;
-                }
+                CanWriteLog = true;
+                logs.Clear();
+            }
+            catch (Exception)
+            {
+                // The batch is given up and the writer goes on; producers keep adding, and
+                // their lines are tried again on the next cycle.
             }
         }
 
