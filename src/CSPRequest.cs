@@ -17,9 +17,9 @@ namespace UpgradeAccout
     public class CSPRequest
     {
         /// <summary>
-        /// Multipart prefix, closing text and file body used only by the tagged upload path; SetSet
-        /// must be called before Execute(true) posts data, or the null fields fail when the body is
-        /// written.
+        /// Multipart prefix, closing text and file body used only by the tagged upload path;
+        /// SetMultipartBody must be called before Execute(true) posts data, or the null fields fail
+        /// when the body is written.
         /// </summary>
         public string sHead;
         public string sTail;
@@ -490,7 +490,7 @@ namespace UpgradeAccout
             }
         }
 
-        public void SetSet(string head, string tail, byte[] bytes)
+        public void SetMultipartBody(string head, string tail, byte[] bytes)
         {
             sHead = head;
             sTail = tail;
@@ -555,12 +555,12 @@ namespace UpgradeAccout
 
 
                 LoggerAdapter.Info("postData length==>" + postData.Length);
-                UTF8Encoding ansiiencoding = new UTF8Encoding();
-                byte[] postDatabytes = ansiiencoding.GetBytes(postData);
+                UTF8Encoding utf8Encoding = new UTF8Encoding();
+                byte[] postDatabytes = utf8Encoding.GetBytes(postData);
                 _request.ContentLength = postDatabytes.Length;
                 using (Stream reqStream = _request.GetRequestStream())
                 {
-                    reqStream.Write(postDatabytes, 0, Convert.ToInt32(postDatabytes.Length));
+                    reqStream.Write(postDatabytes, 0, postDatabytes.Length);
                 }
             }
         }
@@ -574,21 +574,21 @@ namespace UpgradeAccout
             {
                 if (tag)
                 {
-                    byte[] fNameBytes = Encoding.UTF8.GetBytes(sHead);
-                    byte[] endBouncary = Encoding.UTF8.GetBytes(sTail);
+                    byte[] headBytes = Encoding.UTF8.GetBytes(sHead);
+                    byte[] tailBytes = Encoding.UTF8.GetBytes(sTail);
 
                     // The length must equal the three parts written below exactly, or the request
                     // fails on write or close.
-                    _request.ContentLength = fNameBytes.Length + fileBytes.Length + endBouncary.Length;
+                    _request.ContentLength = headBytes.Length + fileBytes.Length + tailBytes.Length;
                     // Sends the body at once instead of waiting for a 100 Continue reply.
                     _request.ServicePoint.Expect100Continue = false;
                     _request.AutomaticDecompression = DecompressionMethods.GZip;
                     using (Stream reqStream = _request.GetRequestStream())
                     {
-                        reqStream.Write(fNameBytes, 0, fNameBytes.Length);
+                        reqStream.Write(headBytes, 0, headBytes.Length);
                         reqStream.Write(fileBytes, 0, fileBytes.Length);
 
-                        reqStream.Write(endBouncary, 0, endBouncary.Length);
+                        reqStream.Write(tailBytes, 0, tailBytes.Length);
                     }
                 }
                 else
@@ -602,7 +602,7 @@ namespace UpgradeAccout
                     {
                         // For these keys the value is taken as a finished body and joined with &;
                         // the trailing & is cut and the leading { dropped below.
-                        if (kv.Key.ToString().ToLower() == "saveDtGlAccountMap".ToLower() || kv.Key.ToString().ToLower() == "addAccount".ToLower())
+                        if (kv.Key.ToLower() == "saveDtGlAccountMap".ToLower() || kv.Key.ToLower() == "addAccount".ToLower())
                         {
                             hasUK = true;
                             sbPostData.Append(string.Format("{0}&", kv.Value));
@@ -634,12 +634,12 @@ namespace UpgradeAccout
 
                     if (!string.IsNullOrEmpty(_requestContent.PostDataPre)) postData = _requestContent.PostDataPre + "=" + postData;
 
-                    UTF8Encoding ansiiencoding = new UTF8Encoding();
-                    byte[] postDatabytes = ansiiencoding.GetBytes(postData);
+                    UTF8Encoding utf8Encoding = new UTF8Encoding();
+                    byte[] postDatabytes = utf8Encoding.GetBytes(postData);
                     _request.ContentLength = postDatabytes.Length;
                     using (Stream reqStream = _request.GetRequestStream())
                     {
-                        reqStream.Write(postDatabytes, 0, Convert.ToInt32(postDatabytes.Length));
+                        reqStream.Write(postDatabytes, 0, postDatabytes.Length);
                     }
                 }
 
