@@ -36,8 +36,7 @@ namespace UpgradeAccout
         private ApiType _api_type = ApiType.GZQ;
 
         /// <summary>
-        /// The tagged overloads take their flag as a parameter; this field is never read by the
-        /// code shown.
+        /// The tagged overloads take their flag as a parameter; this field is never read.
         /// </summary>
         public bool tag = false;
 

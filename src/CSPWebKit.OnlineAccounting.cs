@@ -286,25 +286,25 @@ namespace UpgradeAccout
                     Dictionary<string, object> dic = responseContent.HbResult["value"] as Dictionary<string, object>;
                     if (dic.ContainsKey("resultList"))
                     {
-                        object[] dics = dic["resultList"] as object[];
+                        object[] orders = dic["resultList"] as object[];
                         // Only the first resultList entry that has "items" is examined, because of
                         // the break below. Within it, the last item with a productId decides
                         // RetResult. For example, items [CXB, other] give "Other".
-                        foreach (Dictionary<string, object> dic1 in dics)
+                        foreach (Dictionary<string, object> order in orders)
                         {
-                            if (dic1.ContainsKey("items"))
+                            if (order.ContainsKey("items"))
                             {
-                                object[] dic2 = dic1["items"] as object[];
-                                foreach (Dictionary<string, object> dic3 in dic2)
+                                object[] items = order["items"] as object[];
+                                foreach (Dictionary<string, object> item in items)
                                 {
-                                    if (dic3.ContainsKey("productId"))
+                                    if (item.ContainsKey("productId"))
                                     {
-                                        if (dic3["productId"].ToString().Equals(CSPConstant.ProductID))//产品id判断
+                                        if (item["productId"].ToString().Equals(CSPConstant.ProductID))//产品id判断
                                         {
                                             retResultDTO.RetResult = "CXB";
 
                                         }
-                                        else if (dic3["productId"].ToString().Equals(CSPConstant.ZybProductID))
+                                        else if (item["productId"].ToString().Equals(CSPConstant.ZybProductID))
                                         {
                                             retResultDTO.RetResult = "ZYB";
                                         }
@@ -386,17 +386,17 @@ namespace UpgradeAccout
             {
                 CSPResponseContent responseContent = cspRequest.ExecuteAndGetResponse();
                 
-                retResultDTO.IsSuccess = responseContent.HbResult["result"].ToString().ToLower().Equals("true"); ;
+                retResultDTO.IsSuccess = responseContent.HbResult["result"].ToString().ToLower().Equals("true");
                 
                 // Even on success the reply carries an "error" object. If it holds a code, that
                 // code goes to ErrCode and its message to RetResult, while IsSuccess stays true.
                 if (retResultDTO.IsSuccess)
                 {
-                    Dictionary<string, object> dic3 = responseContent.HbResult["error"] as Dictionary<string, object>;
-                    if (dic3.ContainsKey("code"))
+                    Dictionary<string, object> error = responseContent.HbResult["error"] as Dictionary<string, object>;
+                    if (error.ContainsKey("code"))
                     {
-                        retResultDTO.ErrCode = dic3["code"].ToString();
-                        retResultDTO.RetResult = dic3["msg"].ToString();
+                        retResultDTO.ErrCode = error["code"].ToString();
+                        retResultDTO.RetResult = error["msg"].ToString();
                         LoggerAdapter.Error("订阅结果==>" + retResultDTO.RetResult);
                     }
                 }
@@ -433,7 +433,7 @@ namespace UpgradeAccout
             try
             {
                 CSPResponseContent responseContent = cspRequest.ExecuteAndGetResponse();
-                retResultDTO.IsSuccess = responseContent.HbResult["result"].ToString().ToLower().Equals("true"); ;
+                retResultDTO.IsSuccess = responseContent.HbResult["result"].ToString().ToLower().Equals("true");
 
                 if (retResultDTO.IsSuccess)
                 {
@@ -487,7 +487,7 @@ namespace UpgradeAccout
             try
             {
                 CSPResponseContent responseContent = cspRequest.ExecuteAndGetResponse();
-                retResultDTO.IsSuccess = responseContent.HbResult["result"].ToString().ToLower().Equals("true"); ;
+                retResultDTO.IsSuccess = responseContent.HbResult["result"].ToString().ToLower().Equals("true");
 
                 if (retResultDTO.IsSuccess)
                 {
@@ -561,16 +561,14 @@ namespace UpgradeAccout
         //游客用道加密狗登陆
         public void ExperienceHkj(string code, string userId, string orgId)
         {
-            string url2 = "";
-            string url3 = "";
-            url3 = CSPConstant.LoginHjkCallBackUrl + "?orgId=" + orgId + "&appName=accounting";
+            string callbackUrl = CSPConstant.LoginHjkCallBackUrl + "?orgId=" + orgId + "&appName=accounting";
             // The callback URL is encoded as a whole, so its own "?" and "&" stay inside the
             // callback parameter instead of splitting the outer query. code and userId are
             // appended unencoded.
-            url3 = System.Web.HttpUtility.UrlEncode(url3);
-            url2 = CSPConstant.LoginHkjUrl + "?code=" + code + "&callback=" + url3 + "&uid=" + userId;
+            callbackUrl = System.Web.HttpUtility.UrlEncode(callbackUrl);
+            string loginUrl = CSPConstant.LoginHkjUrl + "?code=" + code + "&callback=" + callbackUrl + "&uid=" + userId;
             // Starting a process with a URL opens it in the default browser.
-            System.Diagnostics.Process.Start(url2); 
+            System.Diagnostics.Process.Start(loginUrl);
         }
 
         //绑定token,orgId
@@ -600,7 +598,7 @@ namespace UpgradeAccout
             try
             {
                 CSPResponseContent responseContent = cspRequest.ExecuteAndGetResponse();
-                retResultDTO.IsSuccess = responseContent.HbResult["result"].ToString().ToLower().Equals("true"); ;
+                retResultDTO.IsSuccess = responseContent.HbResult["result"].ToString().ToLower().Equals("true");
 
                 if (retResultDTO.IsSuccess)
                 {
@@ -649,7 +647,6 @@ namespace UpgradeAccout
             LoggerAdapter.Info(CSPConstant.HkjDomain);
             try
             {
-                // tag is set before the request runs, so it applies to this call.
                 cspRequest.tag = true;
                 CSPResponseContent responseContent = cspRequest.ExecuteAndGetResponse(true);
                 // Only a reply containing "taskStatus" counts as success. The other three fields
