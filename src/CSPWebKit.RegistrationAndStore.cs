@@ -46,8 +46,8 @@ namespace UpgradeAccout
                         // Every value is JSON-escaped by hand, because the array is assembled as a
                         // string rather than serialized.
                         builder.AppendFormat("\"mobile\":\"{0}\",\"name\":\"{1}\",\"operatorName\":\"{2}\",\"url\":\"{3}\",\"SMS_ID_FOR_EXISTS_USER\":\"SMS_14\",\"SMS_ID_FOR_NEW_USER\":\"SMS_13\"", HttpUtility.JavaScriptStringEncode(item.Item1), HttpUtility.JavaScriptStringEncode(item.Item3), HttpUtility.JavaScriptStringEncode(inviteUserName), HttpUtility.JavaScriptStringEncode(url));
-                        builder.AppendFormat(",", "");
-                        builder.AppendFormat("\"smsKv\":", "");
+                        builder.Append(",");
+                        builder.Append("\"smsKv\":");
                         builder.Append("{");
                         // In smsKv the roles swap: "name" is the inviting operator and "username"
                         // is the invitee (Item3). The organisation name is always the fixed
@@ -89,7 +89,7 @@ namespace UpgradeAccout
                 {
                     using (StreamReader readstream = new StreamReader(response.GetResponseStream(), encode))
                     {
-                        result = readstream.ReadToEnd().ToString();
+                        result = readstream.ReadToEnd();
                     }
                 }
                 #endregion
@@ -99,11 +99,11 @@ namespace UpgradeAccout
                     LoggerAdapter.Error("RegCloudUserAndJoinOrg:未知原因");
                     return "";
                 }
-                Hashtable _requestRetHT = CloudAppUtility.Deserialize(responseResult);
+                Hashtable responseTable = CloudAppUtility.Deserialize(responseResult);
                 // A missing "result" or "errorCode" key throws NullReferenceException here or at
-                // the errorCode read. That falls into the catch and returns the exception message.
-                bool result_data = _requestRetHT["result"].ToString().ToLower().Equals("true");
-                if (result_data)
+                // the errorCode read. That falls into the catch, which returns "".
+                bool isSuccess = responseTable["result"].ToString().ToLower().Equals("true");
+                if (isSuccess)
                 {
                     retResult = responseResult;
                 }
@@ -111,7 +111,7 @@ namespace UpgradeAccout
                 {
                     // Only the listed codes are logged. Any other failure code returns "" with no
                     // log entry.
-                    string errorCode = _requestRetHT["errorCode"].ToString();
+                    string errorCode = responseTable["errorCode"].ToString();
 
                     if (errorCode.Equals("20235"))//20235:appKey没有访问权限
                     {
@@ -152,19 +152,19 @@ namespace UpgradeAccout
             string url = CSPConstant.CSPDownLoadUrl;
             //发送手机/邮箱 的标识论证
             List<Tuple<string, bool, string>> identify_isMobile_UserNameList = new List<Tuple<string, bool, string>>();
-            string[] _Identifys = identifys.Split(',');
-            string[] _UserNames = userNames.Split(',');
+            string[] identifyArray = identifys.Split(',');
+            string[] userNameArray = userNames.Split(',');
             // Identifiers and names are paired by position, so both comma lists must have the same
             // count. A mismatch leaves the list empty, which makes the inner call throw at the
             // trailing-comma removal. Example: "a,b" with "x" gives no entries. Split never
             // returns an empty array, so the Length > 0 checks always pass.
-            if (_Identifys.Length > 0 && _UserNames.Length > 0 && _Identifys.Length == _UserNames.Length)
+            if (identifyArray.Length > 0 && userNameArray.Length > 0 && identifyArray.Length == userNameArray.Length)
             {
-                for (int i = 0; i < _UserNames.Length; i++)
+                for (int i = 0; i < userNameArray.Length; i++)
                 {
                     // Every entry shares the one isMobile flag, so a single call cannot mix phone
                     // and e-mail invitees.
-                    identify_isMobile_UserNameList.Add(new Tuple<string, bool, string>(_Identifys[i], isMobile, _UserNames[i]));
+                    identify_isMobile_UserNameList.Add(new Tuple<string, bool, string>(identifyArray[i], isMobile, userNameArray[i]));
                 }
             }
             string result = RegCloudUserAndJoinOrg(appKey, appSecret, inviteUserName, identify_isMobile_UserNameList, orgId, url);
@@ -273,8 +273,7 @@ namespace UpgradeAccout
             SubAppDetailInfoDTO ret = new SubAppDetailInfoDTO();
             try
             {
-                string appID = string.Empty;
-                appID = CSPConstant.AppID;
+                string appID = CSPConstant.AppID;
                 CSPRequestContent content = new CSPRequestContent("findOrgSubAppDetailInfoList");
                 content.RequestType = HttpRequestTypeEnum.POST;
                 content.RelativeUrl = "/special_api/v1/subscribe/findOrgSubAppDetailInfoList";
@@ -284,12 +283,12 @@ namespace UpgradeAccout
                 content.UrlDataDic.Add("appIds", appID);
                 ResultDTO result = ret;
                 CSPRequest request = new CSPRequest(content);
-                CSPResponseContent responContent = request.ExecuteAndGetResponse();
-                result.IsSuccess = responContent.HbResult["result"].ToString().ToLower().Equals("true");
+                CSPResponseContent responseContent = request.ExecuteAndGetResponse();
+                result.IsSuccess = responseContent.HbResult["result"].ToString().ToLower().Equals("true");
                 if (result.IsSuccess)
                 {
                     //赋值
-                    var list = responContent.HbResult["orgSubAppDetailInfoList"] as object[];
+                    var list = responseContent.HbResult["orgSubAppDetailInfoList"] as object[];
                     // A missing list makes the cast yield null, and Length then throws into the
                     // catch. That is distinct from the empty-list branch, which sets code 5000.
                     if (list.Length > 0)
@@ -335,7 +334,7 @@ namespace UpgradeAccout
                 }
                 else
                 {
-                    result.ErrCode = responContent.HbResult["errorCode"].ToString();
+                    result.ErrCode = responseContent.HbResult["errorCode"].ToString();
                     switch (result.ErrCode)
                     {
                         case "10001":
@@ -423,9 +422,7 @@ namespace UpgradeAccout
                             // The list is filled before it is published, so a thread that sees it
                             // outside the lock never finds it empty.
                             List<Dictionary<string, string>> apps = new List<Dictionary<string, string>>();
-                            // This first dictionary is discarded straight away by the next line.
                             Dictionary<string, string> item = new Dictionary<string, string>();
-                            item = new Dictionary<string, string>();
                             item.Add("AppId", CSPConfig.GetConfigValue(4, "AppId"));
                             item.Add("ProductId", CSPConfig.GetConfigValue(4, "ProductId"));
                             item.Add("AppType", "1");
@@ -447,7 +444,7 @@ namespace UpgradeAccout
         {
             // First throws InvalidOperationException when no app has this AppId, so callers must
             // pass a known id or catch the exception.
-            return Apps.First(o => o["AppId"].ToString() == appId)["ProductId"];
+            return Apps.First(o => o["AppId"] == appId)["ProductId"];
         }
         #endregion
     }
