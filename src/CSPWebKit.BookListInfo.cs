@@ -28,7 +28,7 @@ namespace UpgradeAccout
             content.HeadDataDic.Add("token", token);
             content.UrlDataDic.Add("enterpriseId", enterpriseId);
 
-            var logininfo = new UploadResultDTO();
+            var bookListResult = new UploadResultDTO();
             CSPRequest cspRequest = new CSPRequest(CSPConstant.HkjDomain, content);
             try
             {
@@ -42,8 +42,8 @@ namespace UpgradeAccout
                     // The tenant field is converted back to text and parsed again before its
                     // members are read.
                     var firstTenant = JSONParser.Dynamic(firstBook.tenant.ToString());
-                    logininfo.RetResult = firstTenant.id.ToString();
-                    logininfo.IsSuccess = true;
+                    bookListResult.RetResult = firstTenant.id.ToString();
+                    bookListResult.IsSuccess = true;
                     foreach (var item in json)
                     {
                         var tenant=JSONParser.Dynamic(item.tenant.ToString());
@@ -51,20 +51,20 @@ namespace UpgradeAccout
                     }
                     return result.ToString();
                 }
-                // logininfo is never returned, so these error fields are not visible to the
+                // bookListResult is never returned, so these error fields are not visible to the
                 // caller.
-                logininfo.IsSuccess = false;
-                logininfo.ErrCode = "5000";
-                logininfo.ErrDesc = "调用接口出错";
+                bookListResult.IsSuccess = false;
+                bookListResult.ErrCode = "5000";
+                bookListResult.ErrDesc = "调用接口出错";
                 return string.Empty;
 
             }
             catch (Exception ex)
             {
                 LoggerAdapter.Error(ex.Message, ex);
-                logininfo.IsSuccess = false;
-                logininfo.ErrCode = "5000";
-                logininfo.ErrDesc = ex.Message;
+                bookListResult.IsSuccess = false;
+                bookListResult.ErrCode = "5000";
+                bookListResult.ErrDesc = ex.Message;
                 return string.Empty;
             }
         }

@@ -644,8 +644,8 @@ namespace UpgradeAccout
                 ret = request.Execute();
                 // The raw response text is kept so that, on success, it can be returned unchanged
                 // to the caller.
-                Hashtable sets1 = CloudAppUtility.Deserialize(ret);
-                if (sets1["result"].ToString().ToLower().Equals("true"))
+                Hashtable responseTable = CloudAppUtility.Deserialize(ret);
+                if (responseTable["result"].ToString().ToLower().Equals("true"))
                 {
                     returnvalid = ret;
                 }
@@ -653,11 +653,11 @@ namespace UpgradeAccout
                 {
                     // Only error codes 20204 and 20216 are logged; other failure codes return an
                     // empty string silently.
-                    if (sets1["errorCode"].ToString().Equals("20204"))
+                    if (responseTable["errorCode"].ToString().Equals("20204"))
                     {
                         LoggerAdapter.Error("organizationUser1:20204:组织不存在");
                     }
-                    if (sets1["errorCode"].ToString().Equals("20216"))
+                    if (responseTable["errorCode"].ToString().Equals("20216"))
                     {
                         LoggerAdapter.Error("organizationUser1:20216:组织没有指定身份");
                     }
@@ -704,12 +704,12 @@ namespace UpgradeAccout
                 ret = request.Execute();
 
 
-                Hashtable sets1 = CloudAppUtility.Deserialize(ret);
-                if (sets1["result"].ToString().ToLower().Equals("true"))
+                Hashtable responseTable = CloudAppUtility.Deserialize(ret);
+                if (responseTable["result"].ToString().ToLower().Equals("true"))
                 {
                     // Each user's value for the field named by parm is joined with single spaces;
                     // for users A and B the result is "A B" after the trailing space is trimmed.
-                    object[] users = (object[])sets1["users"];
+                    object[] users = (object[])responseTable["users"];
                     for (int j = 0; j < users.Length; j++)
                     {
                         Dictionary<string, object> user = (Dictionary<string, object>)users.GetValue(j);
@@ -720,11 +720,11 @@ namespace UpgradeAccout
                 }
                 else
                 {
-                    if (sets1["errorCode"].ToString().Equals("20204"))
+                    if (responseTable["errorCode"].ToString().Equals("20204"))
                     {
                         LoggerAdapter.Error("organizationUser1:20204:组织不存在");
                     }
-                    if (sets1["errorCode"].ToString().Equals("20216"))
+                    if (responseTable["errorCode"].ToString().Equals("20216"))
                     {
                         LoggerAdapter.Error("organizationUser1:20216:组织没有指定身份");
                     }
@@ -769,10 +769,10 @@ namespace UpgradeAccout
                 CSPRequest request = new CSPRequest(content);
                 ret = request.Execute();
 
-                Hashtable sets1 = CloudAppUtility.Deserialize(ret);
-                if (sets1["result"].ToString().ToLower().Equals("true"))
+                Hashtable responseTable = CloudAppUtility.Deserialize(ret);
+                if (responseTable["result"].ToString().ToLower().Equals("true"))
                 {
-                    object[] users = (object[])sets1["users"];
+                    object[] users = (object[])responseTable["users"];
                     for (int j = 0; j < users.Length; j++)
                     {
                         Dictionary<string, object> user = (Dictionary<string, object>)users.GetValue(j);
@@ -783,11 +783,11 @@ namespace UpgradeAccout
                 }
                 else
                 {
-                    if (sets1["errorCode"].ToString().Equals("20204"))
+                    if (responseTable["errorCode"].ToString().Equals("20204"))
                     {
                         LoggerAdapter.Error("organizationUser1:20204:组织不存在");
                     }
-                    if (sets1["errorCode"].ToString().Equals("20216"))
+                    if (responseTable["errorCode"].ToString().Equals("20216"))
                     {
                         LoggerAdapter.Error("organizationUser1:20216:组织没有指定身份");
                     }

@@ -63,7 +63,7 @@ namespace UpgradeAccout
             catch (System.Net.WebException ex)
             {
                 StringBuilder strBuilder = new StringBuilder();
-                strBuilder.Append(ex.Message.ToString());
+                strBuilder.Append(ex.Message);
 
                 #region 获取详细错误信息
                 string strData = string.Empty;
@@ -245,7 +245,7 @@ namespace UpgradeAccout
                 objRet.ErrDesc = ex.Message;
                 // Failures return the exception text, so a caller has to tell a count apart from
                 // an error message.
-                return ex.Message.ToString();
+                return ex.Message;
             }
         }
 
@@ -275,7 +275,7 @@ namespace UpgradeAccout
             catch (System.Net.WebException ex)
             {
                 StringBuilder strBuilder = new StringBuilder();
-                strBuilder.Append(ex.Message.ToString());
+                strBuilder.Append(ex.Message);
 
                 #region 获取详细错误信息
                 string strData = string.Empty;
@@ -304,8 +304,8 @@ namespace UpgradeAccout
             }
             catch (Exception ex)
             {
-                LoggerAdapter.Error(ex.Message.ToString(), ex);
-                return ex.Message.ToString();
+                LoggerAdapter.Error(ex.Message, ex);
+                return ex.Message;
             }
         }
 
@@ -328,7 +328,7 @@ namespace UpgradeAccout
             CSPRequest apiclient = new CSPRequest(CSPConstant.HkjDomain, apiReq);
             try
             {
-                CSPResponseContent apiResp = apiclient.ExecuteAndGetResponse(false);
+                apiclient.ExecuteAndGetResponse(false);
                 // An empty string means success. Any failure returns non-empty text: either the
                 // server's msg or the exception message.
                 return "";
@@ -336,7 +336,7 @@ namespace UpgradeAccout
             catch (System.Net.WebException ex)
             {
                 StringBuilder strBuilder = new StringBuilder();
-                strBuilder.Append(ex.Message.ToString());
+                strBuilder.Append(ex.Message);
 
                 #region 获取详细错误信息
                 string strData = string.Empty;
@@ -365,8 +365,8 @@ namespace UpgradeAccout
             }
             catch (Exception ex)
             {
-                LoggerAdapter.Error(ex.Message.ToString(), ex);
-                return ex.Message.ToString();
+                LoggerAdapter.Error(ex.Message, ex);
+                return ex.Message;
             }
         }
 

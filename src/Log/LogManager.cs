@@ -248,7 +248,6 @@ namespace UpgradeAccout.Log
                 return;
             }
             checkFile(logFile.filename);
-            int hashcode = logFile.filename.GetHashCode();
 
             // A failed write is given up for this cycle, so one unwritable file does not stall the
             // writer loop; the lines left in the queue are tried again on the next cycle.
@@ -336,7 +335,6 @@ namespace UpgradeAccout.Log
                     if (oldFile.Length > LIMITSIZE)
                     {
                         DateTime dt = oldFile.LastAccessTime;
-                        DateTime dtnow = DateTime.Now;
                         string fileNewName = logFile + "." + dt.ToString(format);
                         while (File.Exists(fileNewName))
                         {
@@ -418,8 +416,6 @@ namespace UpgradeAccout.Log
         /// </summary>
         private static void CreateFile(string fileName)
         {
-            int hashcode = fileName.GetHashCode();
-
             try
             {
                 FileStream fileStream = new FileStream(fileName, FileMode.Create);
@@ -506,25 +502,25 @@ namespace UpgradeAccout.Log
             try
             {
                 FileInfo oldFile = new FileInfo(fileName);
-                DateTime dt1 = new DateTime(oldFile.LastWriteTime.Year, oldFile.LastWriteTime.Month, oldFile.LastWriteTime.Day);
-                DateTime dtc2 = new DateTime(oldFile.CreationTime.Year, oldFile.CreationTime.Month, oldFile.CreationTime.Day);
+                DateTime lastWriteDay = new DateTime(oldFile.LastWriteTime.Year, oldFile.LastWriteTime.Month, oldFile.LastWriteTime.Day);
+                DateTime creationDay = new DateTime(oldFile.CreationTime.Year, oldFile.CreationTime.Month, oldFile.CreationTime.Day);
                 DateTime dtnow = DateTime.Now;
-                DateTime dtnow2 = new DateTime(dtnow.Year, dtnow.Month, dtnow.Day);
-                bool isWriteRename = false;
-                bool isCompareChina = false;
+                DateTime today = new DateTime(dtnow.Year, dtnow.Month, dtnow.Day);
+                bool isWrittenAfterCreation = false;
+                bool isNotWrittenToday = false;
 
-                if (dtnow2.Year != dt1.Year || dtnow2.Month != dt1.Month || dt1.Day != dtnow2.Day)
+                if (today.Year != lastWriteDay.Year || today.Month != lastWriteDay.Month || lastWriteDay.Day != today.Day)
                 {
-                    isCompareChina = true;
+                    isNotWrittenToday = true;
                     fileNewName = fileName + "." + oldFile.LastWriteTime.ToString("yyyy-MM-dd_HH-mm-ss");
                 }
-                if (!isCompareChina && dt1.Subtract(dtc2).Days > 0)
+                if (!isNotWrittenToday && lastWriteDay.Subtract(creationDay).Days > 0)
                 {
-                    isWriteRename = true;
-                    fileNewName = fileName + "." + oldFile.LastWriteTime.ToString("yyyy-MM-dd_HH-mm-ss");;
+                    isWrittenAfterCreation = true;
+                    fileNewName = fileName + "." + oldFile.LastWriteTime.ToString("yyyy-MM-dd_HH-mm-ss");
                 }
 
-                if (!string.IsNullOrWhiteSpace(fileNewName) && (isCompareChina || isWriteRename))
+                if (!string.IsNullOrWhiteSpace(fileNewName) && (isNotWrittenToday || isWrittenAfterCreation))
                 {
                     if (File.Exists(fileNewName))
                     {
@@ -583,11 +579,10 @@ namespace UpgradeAccout.Log
                     }
                 }
 
-                foreach (string tem in files)
+                foreach (string copyName in files)
                 {
-                    FileInfo fileinfo = new FileInfo(tem);
+                    FileInfo fileinfo = new FileInfo(copyName);
                     DateTime lwt = fileinfo.LastWriteTime;
-                    DateTime now = DateTime.Now;
                     // Copies whose last write time is more than 30 days old are deleted. The
                     // copies keep the source's write time, so a copy of an old log is removed
                     // straight away.
@@ -600,7 +595,7 @@ namespace UpgradeAccout.Log
                         // A copy is named after its source plus a time stamp, for example
                         // "UpgradeAccout.log.2024-01-05_09-30-15", so the source's extension is
                         // checked and a fresh copy of a ".log" file is kept.
-                        string extension = Path.GetExtension(Path.GetFileNameWithoutExtension(tem));
+                        string extension = Path.GetExtension(Path.GetFileNameWithoutExtension(copyName));
                         if (extension != ".log" && extension != ".zip")
                         {
                             try

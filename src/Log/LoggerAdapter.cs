@@ -52,12 +52,12 @@ namespace UpgradeAccout
                 // The name used for deletion is for the same calendar day one month earlier. A
                 // backup whose date is not exactly one month old is never removed here.
                 dt = dt.AddMonths(-1);
-                string fileNameLait = dt.ToString("yyyyMMdd");
+                string fileNameLastMonth = dt.ToString("yyyyMMdd");
                 //查询是否存在备份文件
-                if (System.IO.File.Exists(Constants.getAbsolutePath(fileNameLait + "UpgradeAccout.log")))
+                if (System.IO.File.Exists(Constants.getAbsolutePath(fileNameLastMonth + "UpgradeAccout.log")))
                 {
                     //删除前一个月的日志
-                    File.Delete(Constants.getAbsolutePath(fileNameLait + "UpgradeAccout.log"));
+                    File.Delete(Constants.getAbsolutePath(fileNameLastMonth + "UpgradeAccout.log"));
                 }
                 string filePath = Constants.getAbsolutePath("UpgradeAccout.log");
                 FileInfo fi = new FileInfo(filePath);
