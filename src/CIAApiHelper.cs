@@ -89,7 +89,7 @@ namespace UpgradeAccout
                     }
                     else
                     {
-                        ExceptionHanding("/internal_api/authorizeByJsonp", r, s);
+                        ExceptionHandling("/internal_api/authorizeByJsonp", r, s);
                     }
                 });
             }
@@ -185,7 +185,7 @@ namespace UpgradeAccout
                 {
                     dynamic r = s.Dynamic();
 
-                    // Any response without access_token goes to ExceptionHanding, which always
+                    // Any response without access_token goes to ExceptionHandling, which always
                     // throws, so an empty token is returned only if Request never calls back.
                     if (r.access_token != null)
                     {
@@ -193,13 +193,13 @@ namespace UpgradeAccout
                     }
                     else
                     {
-                        ExceptionHanding("/internal_api/authentication", r, s);
+                        ExceptionHandling("/internal_api/authentication", r, s);
                     }
                 });
             }
             catch (BusinessException ex)
             {
-                // Errors raised by ExceptionHanding inside the callback are already logged there,
+                // Errors raised by ExceptionHandling inside the callback are already logged there,
                 // so they are logged a second time here.
                 LoggerAdapter.Error(ex.Message, ex);
                 throw ex;
@@ -244,7 +244,7 @@ namespace UpgradeAccout
                     }
                     else
                     {
-                        ExceptionHanding("/oauth/token", r, s);
+                        ExceptionHandling("/oauth/token", r, s);
                     }
                 });
             }
@@ -269,7 +269,7 @@ namespace UpgradeAccout
         /// <param name="api"></param>
         /// <param name="exObj"></param>
         /// <param name="exStr"></param>
-        private static void ExceptionHanding(string api, dynamic exObj, string exStr)
+        private static void ExceptionHandling(string api, dynamic exObj, string exStr)
         {
             if (exObj.errorCode != null)
             {

@@ -141,28 +141,28 @@ namespace UpgradeAccout
             try
             {
                 // 创建请求包
-                CSPRequestContent cspRC = new CSPRequestContent("findOrgAccountByOrgIds");
+                CSPRequestContent requestContent = new CSPRequestContent("findOrgAccountByOrgIds");
 
-                cspRC.RequestType = HttpRequestTypeEnum.POST;
-                cspRC.RelativeUrl = "/special_api/v1/org/findOrgAccountByOrgIds";
+                requestContent.RequestType = HttpRequestTypeEnum.POST;
+                requestContent.RelativeUrl = "/special_api/v1/org/findOrgAccountByOrgIds";
 
                 // 构造UrlData
-                cspRC.UrlDataDic.Add("appKey", string.Empty);
-                cspRC.UrlDataDic.Add("appSecret", string.Empty);
-                cspRC.UrlDataDic.Add("orgIds", orgIds);
+                requestContent.UrlDataDic.Add("appKey", string.Empty);
+                requestContent.UrlDataDic.Add("appSecret", string.Empty);
+                requestContent.UrlDataDic.Add("orgIds", orgIds);
 
-                ResultDTO rj = new ResultDTO();
+                ResultDTO errorResult = new ResultDTO();
 
                 // 获取的用户账号
                 object loginName = null;
 
                 // 创建请求对象
-                CSPRequest req = new CSPRequest(cspRC);
+                CSPRequest cspRequest = new CSPRequest(requestContent);
 
                 // 发送消息包
-                CSPResponseContent rc = req.ExecuteAndGetResponse();
+                CSPResponseContent responseContent = cspRequest.ExecuteAndGetResponse();
                 // 保存返回
-                dynamic result = JSONParser.Dynamic(rc.StrResult);
+                dynamic result = JSONParser.Dynamic(responseContent.StrResult);
 
                 // Only an explicit true counts as success. Any other value takes the error-code
                 // branch.
@@ -170,10 +170,10 @@ namespace UpgradeAccout
                 {
                     if (result.orgAccounts != null)
                     {
-                        var arry = result.orgAccounts;
+                        var orgAccounts = result.orgAccounts;
                         // Returns the first entry that carries orgAccount and ignores the rest. If
                         // no entry has the key, control falls through to the final return of "".
-                        foreach (Dictionary<string, object> org in arry)
+                        foreach (Dictionary<string, object> org in orgAccounts)
                         {
                             if (org.ContainsKey("orgAccount"))
                             {
@@ -191,37 +191,37 @@ namespace UpgradeAccout
                 {
                     // The error code comes from HbResult, not from the parsed result. Codes not
                     // listed below map to a generic server-error text.
-                    rj.ErrCode = rc.HbResult["errorCode"].ToString();
-                    switch (rj.ErrCode)
+                    errorResult.ErrCode = responseContent.HbResult["errorCode"].ToString();
+                    switch (errorResult.ErrCode)
                     {
                         case "10001":
-                            rj.ErrDesc = "格式错误";
+                            errorResult.ErrDesc = "格式错误";
                             break;
                         case "10004":
-                            rj.ErrDesc = "非空参数为空的错误";
+                            errorResult.ErrDesc = "非空参数为空的错误";
                             break;
                         case "10005":
-                            rj.ErrDesc = "JSON参数格式错误";
+                            errorResult.ErrDesc = "JSON参数格式错误";
                             break;
                         case "10006":
-                            rj.ErrDesc = "APPKEY 错误";
+                            errorResult.ErrDesc = "APPKEY 错误";
                             break;
                         case "10007":
-                            rj.ErrDesc = "APPSECRET错误";
+                            errorResult.ErrDesc = "APPSECRET错误";
                             break;
                         case "10010":
-                            rj.ErrDesc = "不支持的Accept类型";
+                            errorResult.ErrDesc = "不支持的Accept类型";
                             break;
                         case "50000":
-                            rj.ErrDesc = "服务器内部异常";
+                            errorResult.ErrDesc = "服务器内部异常";
                             break;
                         default:
-                            rj.ErrDesc = "服务器内部错误";
+                            errorResult.ErrDesc = "服务器内部错误";
                             break;
                     }
                     // Service errors are only logged. The caller sees the same "" as for an
                     // organisation with no account.
-                    LoggerAdapter.Info("用户授权接口findOrgAccountByOrgIds获取内容:"+ rj.ErrCode +":"+ rj.ErrDesc);
+                    LoggerAdapter.Info("用户授权接口findOrgAccountByOrgIds获取内容:"+ errorResult.ErrCode +":"+ errorResult.ErrDesc);
                     return "";
                 }
             }

@@ -266,19 +266,19 @@ namespace UpgradeAccout.Base
                     baseFilePath = System.Web.HttpContext.Current.Server.MapPath("~/");
                     baseFilePath = baseFilePath.Remove(baseFilePath.Length - 2);
 
-                    string[] strings = baseFilePath.Split('\\');
-                    string str = "";
+                    string[] segments = baseFilePath.Split('\\');
+                    string parentPath = "";
                     // This rejoins every segment except the last. The j != 0 check keeps a
                     // separator from being placed in front of the first segment.
-                    for (int j = 0; j < strings.Length - 1; j++)
+                    for (int j = 0; j < segments.Length - 1; j++)
                     {
                         if (j != 0)
                         {
-                            str += "\\";
+                            parentPath += "\\";
                         }
-                        str += strings[j];
+                        parentPath += segments[j];
                     }
-                    baseFilePath = str + @"\appServer\";
+                    baseFilePath = parentPath + @"\appServer\";
                 }
 
                 // This covers two cases: outside the web server, and when the appServer folder

@@ -55,7 +55,7 @@ string App(string key, string secret = null) =>
     key != null && key != appKey ? "10006" : secret != null && secret != appSecret ? "10007" : null;
 string Client(string id, string secret) => id != clientId ? "25020" : secret != null && secret != clientSecret ? "25019" : null;
 
-// ================= Part 1: sign-in, users, organisations =================
+// ================= sign-in, users, organisations =================
 app.MapPost("/internal_api/client_authentication_with_userInfo", (HttpContext c) =>
 {
     lock (state)
@@ -326,7 +326,7 @@ app.MapPost("/oauth/token", async (HttpContext c) =>
 // test-only: the registration code "sent" to an e-mail or mobile
 app.MapGet("/stub/outbox", (HttpContext c) => { lock (state) return Results.Text(state.Outbox.GetValueOrDefault(Q(c, "identify")) ?? ""); });
 
-// ================= Part 2: subscriptions, store, orders, partners, serials =================
+// ================= subscriptions, store, orders, partners, serials =================
 Sub NewSub(string version) => new Sub
 {
     appId = appId, appName = "无限应用套餐", status = "1", license = "L" + appId, type = "1", authenticationType = "1",
@@ -515,7 +515,7 @@ app.MapPost("/stub/subscription", (HttpContext c) =>
 app.MapPost("/stub/paid", (HttpContext c) => { lock (state) state.Orgs[Q(c, "orgId")].Products[Q(c, "productId")] = "paid"; return Results.Ok(); });
 app.MapPost("/stub/order", (HttpContext c) => { lock (state) state.Orgs[Q(c, "orgId")].Orders.Add(Q(c, "productId")); return Results.Ok(); });
 
-// ================= Part 3: online accounting =================
+// ================= online accounting =================
 IResult HkjFail(string code, string msg, int status = 200) => Json(new { code, msg }, status);
 // the organisation named by the domain-name header, when the token header is a signed-in member's
 Org HkjOrg(HttpContext c, out IResult fail)
