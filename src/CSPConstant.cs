@@ -30,12 +30,12 @@ namespace UpgradeAccout
         /// <summary>
         /// csp的服务器地址
         /// </summary>
-        private static string _cSPUrl = string.Empty;
+        private static string _cspUrl = string.Empty;
 
         /// <summary>
         /// 云平台超时
         /// </summary>
-        private static int _csptimeOut = 10000;
+        private static int _cspTimeOut = 10000;
 
         /// <summary>
         /// 企业标识码
@@ -48,7 +48,7 @@ namespace UpgradeAccout
         private static string _appID = string.Empty;
         private static string _productID = string.Empty;
         private static string _zybProductID = string.Empty;
-        private static string _cSPDownLoadUrl = string.Empty;
+        private static string _cspDownLoadUrl = string.Empty;
         private static string _pelvovoUrl = string.Empty;
         private static string _hkjDomain = string.Empty;
         private static string _hkjUrl = string.Empty;
@@ -74,11 +74,11 @@ namespace UpgradeAccout
 
             _clientSecret = "YOUR_CLIENT_SECRET";
 
-            _cSPUrl = "http://cia.cloud.example";
+            _cspUrl = "http://cia.cloud.example";
 
             _originCode = "";
 
-            _csptimeOut = 10000;
+            _cspTimeOut = 10000;
 
             LoadConfig();
         }
@@ -148,7 +148,7 @@ namespace UpgradeAccout
 
                     if (node.Name.Equals("CloudUrl", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        _cSPUrl = node.InnerText.Trim();
+                        _cspUrl = node.InnerText.Trim();
                     }
 
                     if (node.Name.Equals("RequestTimeOut", StringComparison.CurrentCultureIgnoreCase))
@@ -157,7 +157,7 @@ namespace UpgradeAccout
                         int timeOut;
                         if (int.TryParse(node.InnerText.Trim(), out timeOut))
                         {
-                            _csptimeOut = timeOut;
+                            _cspTimeOut = timeOut;
                         }
                     }
 
@@ -178,7 +178,7 @@ namespace UpgradeAccout
 
                     if (node.Name.Equals("CSPDownLoadUrl", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        _cSPDownLoadUrl = node.InnerText.Trim();
+                        _cspDownLoadUrl = node.InnerText.Trim();
                     }
 
                     if (node.Name.Equals("PelvovoUrl", StringComparison.CurrentCultureIgnoreCase))
@@ -294,7 +294,7 @@ namespace UpgradeAccout
         {
             get
             {
-                return _cSPUrl;
+                return _cspUrl;
             }
         }
 
@@ -305,11 +305,11 @@ namespace UpgradeAccout
         {
             get
             {
-                return _csptimeOut;
+                return _cspTimeOut;
             }
             set
             {
-                _csptimeOut = value;
+                _cspTimeOut = value;
             }
         }
 
@@ -350,7 +350,7 @@ namespace UpgradeAccout
         {
             get
             {
-                return _cSPDownLoadUrl;
+                return _cspDownLoadUrl;
             }
         }
 

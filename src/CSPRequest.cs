@@ -27,13 +27,13 @@ namespace UpgradeAccout
 
         public ApiType ApiType
         {
-            get { return _api_type; }
-            set { _api_type = value; }
+            get { return _apiType; }
+            set { _apiType = value; }
         }
         private CSPRequestContent _requestContent = null;
         private HttpWebRequest _request = null;
         private int _timeOut = CSPConstant.CSPTimeOut;
-        private ApiType _api_type = ApiType.GZQ;
+        private ApiType _apiType = ApiType.GZQ;
 
         /// <summary>
         /// The tagged overloads take their flag as a parameter; this field is never read.
@@ -143,14 +143,14 @@ namespace UpgradeAccout
         {
             string content = string.Empty;
             
-            bool is_err = false;
+            bool isError = false;
             try
             {
                 content = this.Execute();
             }
             catch (WebException ex)
             {
-                is_err = true;
+                isError = true;
                 LoggerAdapter.Error(ex.Message, ex);
                 // ex.Response is null when no reply arrived (DNS failure, timeout); that is
                 // reported as the other overloads do. Non-WebException errors are not caught at all.
@@ -173,7 +173,7 @@ namespace UpgradeAccout
                 Hashtable hbContent = CloudAppUtility.Deserialize(content);
                 // Marks the table as failed only when the server's error JSON has no "success" key
                 // of its own; IsSuccess is still true.
-                if (is_err && !hbContent.ContainsKey("success"))
+                if (isError && !hbContent.ContainsKey("success"))
                 {
                     hbContent.Add("success","false");
                 }

@@ -21,7 +21,7 @@ namespace UpgradeAccout.Log
         /// These are producer buffers for the shared log and stat files. Producers lock on
         /// SyncRoot, and the writer swaps them out under the same lock.
         /// </summary>
-        private static ArrayList loggList = new ArrayList(1000);
+        private static ArrayList logList = new ArrayList(1000);
         private static ArrayList statList = new ArrayList(1000);
 
         private static object writeLock = new object();
@@ -125,20 +125,20 @@ namespace UpgradeAccout.Log
         {
             try
             {
-                if (loggList.Count > 0)
+                if (logList.Count > 0)
                 {
-                    ArrayList loggData = new ArrayList();
+                    ArrayList logData = new ArrayList();
                     try
                     {
                         // The contents are copied and the list cleared under the same lock that
                         // producers use. This way no line is added between the copy and the clear.
-                        lock (loggList.SyncRoot)
+                        lock (logList.SyncRoot)
                         {
-                            loggData.AddRange(loggList);
-                            loggList.Clear();
+                            logData.AddRange(logList);
+                            logList.Clear();
                         }
 
-                        int logCount = loggData.Count;
+                        int logCount = logData.Count;
                         if (logCount > 0)
                         {
                             // The data is written in chunks of flushNum with a 500 ms pause
@@ -148,19 +148,19 @@ namespace UpgradeAccout.Log
                             int l = logCount % flushNum;
                             if (n == 0)
                             {
-                                writeToFile(loggData, fileName);
+                                writeToFile(logData, fileName);
                             }
                             else
                             {
                                 int i;
                                 for (i = 0; i < n; i++)
                                 {
-                                    writeToFile(new ArrayList(loggData.GetRange(i * flushNum, flushNum)), fileName);
+                                    writeToFile(new ArrayList(logData.GetRange(i * flushNum, flushNum)), fileName);
                                     Thread.Sleep(new TimeSpan(500 * TimeSpan.TicksPerMillisecond));
                                 }
                                 if (l > 0)
                                 {
-                                    writeToFile(new ArrayList(loggData.GetRange((logCount - l), l)), fileName);
+                                    writeToFile(new ArrayList(logData.GetRange((logCount - l), l)), fileName);
                                 }
 
                             }
@@ -168,7 +168,7 @@ namespace UpgradeAccout.Log
                     }
                     finally
                     {
-                        loggData.Clear();
+                        logData.Clear();
                     }
 
                 }
@@ -638,20 +638,20 @@ namespace UpgradeAccout.Log
             {
                 // While writing is disabled, new lines are dropped and the whole pending buffer is
                 // discarded as well.
-                lock (loggList.SyncRoot)
+                lock (logList.SyncRoot)
                 {
-                    loggList.Clear();
+                    logList.Clear();
                 }
                 return;
             }
 
-            lock (loggList.SyncRoot)
+            lock (logList.SyncRoot)
             {
                 // Once the buffer holds 50000 lines, further lines are dropped until the writer
                 // drains it.
-                if (loggList.Count < 50000)
+                if (logList.Count < 50000)
                 {
-                    loggList.Add(logString);
+                    logList.Add(logString);
                 }
             }
 
