@@ -74,28 +74,28 @@ namespace UpgradeAccout.Base
         /// <summary>
         /// 可以同步调用
         /// </summary>
-        public const byte SYNC_YES = (byte)0x01;
+        public const byte SYNC_YES = 0x01;
         /// <summary>
         /// 不能同步调用
         /// </summary>
-        public const byte SYNC_NO = (byte)0x00;
+        public const byte SYNC_NO = 0x00;
         /// <summary>
         /// 可以异步调用/接收回调消息
         /// </summary>
-        public const byte BROADCAST_YES = (byte)0x01;
+        public const byte BROADCAST_YES = 0x01;
         /// <summary>
         /// 不能异步调用/接收回调消息
         /// </summary>
-        public const byte BROADCAST_NO = (byte)0x00;
+        public const byte BROADCAST_NO = 0x00;
         #endregion
         /// <summary>
         /// 处理时，遇到错误，抛出异常
         /// </summary>
-        public const byte THROWEXCEPTION_YES = (byte)0x01;
+        public const byte THROWEXCEPTION_YES = 0x01;
         /// <summary>
         /// 处理时，遇到错误，不抛出异常，直接返回
         /// </summary>
-        public const byte THROWEXCEPTION_NO = (byte)0x00;
+        public const byte THROWEXCEPTION_NO = 0x00;
         /// <summary>
         /// 可以组播调用
         /// </summary>

@@ -1,8 +1,8 @@
 namespace UpgradeAccout.DTO
 {
     /// <summary>
-    /// This is a subject-mapping record. Its lowercase property names presumably match the field
-    /// names in the service's JSON.
+    /// This is a subject-mapping record. Its lowercase property names match the field names in the
+    /// service's JSON.
     /// </summary>
     class CodeContrastDTO:ResultDTO
     {
