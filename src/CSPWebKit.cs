@@ -24,8 +24,7 @@ namespace UpgradeAccout
         /// <returns></returns>
         public CloudUserDTO GetCloudUserInfoByPassword(string identify, string password, bool isMd5)
         {
-            string token = "GetCloudUserInfoByPassword";
-            CSPRequestContent requestContent = new CSPRequestContent(token);
+            CSPRequestContent requestContent = new CSPRequestContent("GetCloudUserInfoByPassword");
             requestContent.RequestType = HttpRequestTypeEnum.POST;
             requestContent.RelativeUrl = "/internal_api/client_authentication_with_userInfo";
             requestContent.UrlDataDic.Add("client_id", string.Empty);
@@ -81,8 +80,7 @@ namespace UpgradeAccout
             int backupTimeout = CSPConstant.CSPTimeOut;
             CSPConstant.CSPTimeOut = timeout;
 
-            string token = "GetCloudUserInfoByPassword";
-            CSPRequestContent requestContent = new CSPRequestContent(token);
+            CSPRequestContent requestContent = new CSPRequestContent("GetCloudUserInfoByPassword");
             requestContent.RequestType = HttpRequestTypeEnum.POST;
             requestContent.RelativeUrl = "/internal_api/client_authentication_with_userInfo";
             requestContent.UrlDataDic.Add("client_id", string.Empty);
@@ -144,8 +142,7 @@ namespace UpgradeAccout
         /// <returns></returns>
         public CloudUserDTO findUserByIdentify(string identify)
         {
-            string token = "GetCloudUserInfoByIdentify";
-            CSPRequestContent requestContent = new CSPRequestContent(token);
+            CSPRequestContent requestContent = new CSPRequestContent("GetCloudUserInfoByIdentify");
             requestContent.RequestType = HttpRequestTypeEnum.POST;
             requestContent.RelativeUrl = "/internal_api/v1/user/findUserByIdentify";
             requestContent.UrlDataDic.Add("appKey", string.Empty);
@@ -347,8 +344,7 @@ namespace UpgradeAccout
         /// <returns></returns>
         public ResultDTO GetCloudOrgList(string accessToken)
         {
-            string token = "GetCloudOrgList";
-            CSPRequestContent requestContent = new CSPRequestContent(token);
+            CSPRequestContent requestContent = new CSPRequestContent("GetCloudOrgList");
             requestContent.RequestType = HttpRequestTypeEnum.GET;
             requestContent.RelativeUrl = "/api/v1/user";
             requestContent.UrlDataDic.Add("appKey", string.Empty);
@@ -422,8 +418,7 @@ namespace UpgradeAccout
                 return result;
             }
 
-            string token = "CreateCloudOrg";
-            CSPRequestContent requestContent = new CSPRequestContent(token);
+            CSPRequestContent requestContent = new CSPRequestContent("CreateCloudOrg");
             requestContent.RequestType = HttpRequestTypeEnum.POST;
             requestContent.RelativeUrl = "/api/v1/orgUser/createNewOrg";
             requestContent.UrlDataDic.Add("appKey", string.Empty);
@@ -697,8 +692,7 @@ namespace UpgradeAccout
                 return result;
             }
 
-            string token = "SetCloudOrgUniqueCode";
-            CSPRequestContent requestContent = new CSPRequestContent(token);
+            CSPRequestContent requestContent = new CSPRequestContent("SetCloudOrgUniqueCode");
             requestContent.RequestType = HttpRequestTypeEnum.POST;
             requestContent.RelativeUrl = "/api/v1/orgExternal/setOrgExternal";
             requestContent.UrlDataDic.Add("appKey", string.Empty);
@@ -777,8 +771,7 @@ namespace UpgradeAccout
                 return result;
             }
 
-            string token = "SetCloudOrgUniqueCode";
-            CSPRequestContent requestContent = new CSPRequestContent(token);
+            CSPRequestContent requestContent = new CSPRequestContent("SetCloudOrgUniqueCode");
             requestContent.RequestType = HttpRequestTypeEnum.POST;
             requestContent.RelativeUrl = "/api/v1/orgExternal/setOrgExternal";
             requestContent.UrlDataDic.Add("appKey", string.Empty);
@@ -846,8 +839,7 @@ namespace UpgradeAccout
                 return result;
             }
 
-            string token = "SetCloudOrgDogID";
-            CSPRequestContent requestContent = new CSPRequestContent(token);
+            CSPRequestContent requestContent = new CSPRequestContent("SetCloudOrgDogID");
             requestContent.RequestType = HttpRequestTypeEnum.POST;
             requestContent.RelativeUrl = "/special_api/v1/orgExternal/setOrgExternalByApp";
             requestContent.UrlDataDic.Add("appKey", string.Empty);
